@@ -1,0 +1,58 @@
+using System;
+using System.Collections;
+
+namespace RenlaNor
+{
+    public class TableDesc : IComparable<TableDesc>, IComparable
+    {
+        public TableName Name { get; set; }
+        public ArrayList Fields { get; set; }
+
+        public int FieldCount
+        {
+            get
+            {
+                if (Fields != null)
+                    return Fields.Count;
+                return 0;
+            }
+        }
+
+        public TableDesc() { }
+        public TableDesc(TableName name, ArrayList fields)
+        {
+            Name = name;
+            Fields = fields;
+        }
+
+        /// <summary>
+        /// Equal names with different field counts always give 1, whichever side has more fields,
+        /// so this order is not symmetric in that case.
+        /// </summary>
+        public int CompareTo(TableDesc other)
+        {
+            if (other == null)
+                return 1;
+            // Name must not be null on this object.
+            int dif = Name.CompareTo(other.Name);
+            if (dif != 0)
+                return dif;
+            if (this.FieldCount != other.FieldCount)
+                return 1;
+            for (int i = 0; i < FieldCount; i++)
+            {
+                // Fields must hold FieldName items in matching positions; any other element
+                // becomes null.
+                dif = (Fields[i] as FieldName).CompareTo(other.Fields[i] as FieldName);
+                if (dif != 0)
+                    return dif;
+            }
+            return 0;
+        }
+
+        public int CompareTo(Object other)
+        {
+            return CompareTo(other as TableDesc);
+        }
+    }
+}
