@@ -2,6 +2,15 @@ using System;
 
 namespace RenlaNor
 {
+    /// <summary>
+    /// Kind of a table of an external data source; tables sort before views.
+    /// </summary>
+    public enum TableType
+    {
+        Table,
+        View
+    }
+
     public class TableName : IComparable<TableName>, IComparable
     {
         public TableType Type { get; set; }

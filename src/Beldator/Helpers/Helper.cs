@@ -63,6 +63,19 @@ namespace Beldator.Helpers
         }
     }
 
+    /// <summary>
+    /// The sound types of user32 MessageBeep.
+    /// </summary>
+    public enum BeepType : uint
+    {
+        SimpleBeep = 0xFFFFFFFF,
+        OK = 0x00,
+        IconHand = 0x10,
+        IconQuestion = 0x20,
+        IconExclamation = 0x30,
+        IconAsterisk = 0x40
+    }
+
     public sealed class MyMessageBeep
     {
         [System.Runtime.InteropServices.DllImport("user32.dll")]
