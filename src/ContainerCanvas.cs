@@ -216,6 +216,8 @@ namespace RenlaNor
 
         protected void SetDesignerBackground(Brush background)
         {
+            // null gives both back their own backgrounds.
+            if (background == null) { Container.ClearValue(BackgroundProperty); Designer.ClearValue(BackgroundProperty); return; }
             Container.Background = background;
             Designer.Background = background;
         }
@@ -229,7 +231,7 @@ namespace RenlaNor
             e.Effects = string.IsNullOrEmpty(GetDragFile(e)) && string.IsNullOrEmpty(GetDragItemsXaml(e)) ? DragDropEffects.None : DragDropEffects.Copy;
 
             // Dark red marks a drag that would be refused and blue one that would be accepted.
-            // Teal is set again when the drag leaves or drops.
+            // The own backgrounds come back when the drag leaves or drops.
             if (e.Effects == DragDropEffects.None)
                 SetDesignerBackground(Brushes.DarkRed);
             else
@@ -253,7 +255,7 @@ namespace RenlaNor
             base.OnPreviewDragLeave(e);
             e.Handled = true;
 
-            SetDesignerBackground(Brushes.Teal);
+            SetDesignerBackground(null);
         }
 
         protected override void OnPreviewDrop(DragEventArgs e)
@@ -261,7 +263,7 @@ namespace RenlaNor
             base.OnPreviewDrop(e);
             e.Handled = true;
 
-            SetDesignerBackground(Brushes.Teal);
+            SetDesignerBackground(null);
 
 
             // A matching file takes priority. Only without one is the text treated as items to

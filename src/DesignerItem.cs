@@ -210,7 +210,7 @@ namespace RenlaNor
             e.Handled = true;
 
             DesignerCanvas parent = VisualTreeHelper.GetParent(this) as DesignerCanvas;
-            if (parent == null || parent.CurrentObject != CurrEditObject.Item) return;
+            if (parent == null || parent.CurrentObject != ObjectType.Select) return;
 
             // Ctrl or Shift toggles this item in the current selection.
             if ((Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) != 0)

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.ComponentModel;
-using Beldator.Extensions;
 using Beldator.Helpers;
 using RenlaNor.Objects;
 using System.Collections.Generic;
