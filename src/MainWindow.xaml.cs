@@ -128,7 +128,7 @@ namespace RenlaNor
 				case FunctionPanel.EnumSelectionItem.Save:
 					// Saves under the current label file name; the title is refreshed after file
 					// actions because the name may change.
-					MyDesigner.DoSaveFile(DesignerCanvas.theLabelFile);
+					MyDesigner.DoSaveFile(DataManager.theLabelFile);
 					this.xWindowTitle.Content = this.Title;
 					break;
 			}
@@ -317,7 +317,7 @@ namespace RenlaNor
 			double size = 0;
 			if(fontSize.GetSize(ref size))
 			{
-				foreach(var item in MyDesigner.SelectedItems)
+				foreach(DesignerItem item in MyDesigner.SelectedItems)
 					MyDesigner.SetItemFontSize(item, size);
 			}
 			CommandManager.InvalidateRequerySuggested();
@@ -334,7 +334,7 @@ namespace RenlaNor
 			if(item == null)
 				return;
 			var fontFamily = item.FontFamily;
-			foreach(var designItem in MyDesigner.SelectedItems)
+			foreach(DesignerItem designItem in MyDesigner.SelectedItems)
 			{
 				var ctrl = designItem.Content;
 				// Only items whose content supports a font family are changed; a failure on one
