@@ -1,0 +1,90 @@
+// Stands in for the maker's outside library Dz (Dz.PixelAlignControl), which can't be had.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Dz.PixelAlignControl
+{
+	/// <summary>
+	/// A control drawn in printer dots: its sizes are whole pixels of the label's printer,
+	/// whose resolution comes from the inherited DpiX/DpiY set on a parent (96 if none is set).
+	/// </summary>
+	public class PixelAlignControl : Control
+	{
+		public static readonly DependencyProperty DpiXProperty = DependencyProperty.RegisterAttached("DpiX",
+			typeof(double), typeof(PixelAlignControl),
+			new FrameworkPropertyMetadata(96.0, FrameworkPropertyMetadataOptions.Inherits, OnVisualValueChanged));
+		public static readonly DependencyProperty DpiYProperty = DependencyProperty.RegisterAttached("DpiY",
+			typeof(double), typeof(PixelAlignControl),
+			new FrameworkPropertyMetadata(96.0, FrameworkPropertyMetadataOptions.Inherits, OnVisualValueChanged));
+
+		public static double GetDpiX(DependencyObject d) { return (double)d.GetValue(DpiXProperty); }
+		public static void SetDpiX(DependencyObject d, double value) { d.SetValue(DpiXProperty, value); }
+		public static double GetDpiY(DependencyObject d) { return (double)d.GetValue(DpiYProperty); }
+		public static void SetDpiY(DependencyObject d, double value) { d.SetValue(DpiYProperty, value); }
+
+		/// <summary>
+		/// Property callback of every value that changes the drawing: renders again.
+		/// </summary>
+		protected static void OnVisualValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var control = d as PixelAlignControl;
+			if (control == null)
+				return;
+			var cache = control as ContentCacheControl;
+			if (cache != null)
+				cache.UpdateVisualCache();
+			control.InvalidateVisual();
+		}
+
+		public PixelAlignHelper GetPixelAlignHelper()
+		{
+			return new PixelAlignHelper(GetDpiX(this), GetDpiY(this));
+		}
+	}
+
+	/// <summary>
+	/// Turns printer pixels into WPF units (1/96 inch) at the printer's resolution.
+	/// </summary>
+	public class PixelAlignHelper
+	{
+		private readonly double dpiX, dpiY;
+
+		public PixelAlignHelper(double dpiX, double dpiY)
+		{
+			this.dpiX = dpiX > 0 ? dpiX : 96;
+			this.dpiY = dpiY > 0 ? dpiY : 96;
+		}
+
+		public double PixelToWidth(double pixels) { return pixels * 96 / dpiX; }
+		public double PixelToHeight(double pixels) { return pixels * 96 / dpiY; }
+	}
+
+	/// <summary>
+	/// A PixelAlignControl that keeps what it draws: UpdateContentCache loads the content,
+	/// UpdateVisualCache makes the shown form of it; both run on load and when their values change.
+	/// </summary>
+	public class ContentCacheControl : PixelAlignControl
+	{
+		public ContentCacheControl()
+		{
+			Loaded += (sender, e) => UpdateAll();
+		}
+
+		protected static void OnContentValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var control = d as ContentCacheControl;
+			if (control != null)
+				control.UpdateAll();
+		}
+
+		private void UpdateAll()
+		{
+			UpdateContentCache();
+			UpdateVisualCache();
+			InvalidateVisual();
+		}
+
+		public virtual void UpdateContentCache() { }
+		public virtual void UpdateVisualCache() { }
+	}
+}
