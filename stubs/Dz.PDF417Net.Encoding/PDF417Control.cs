@@ -63,7 +63,7 @@ namespace Dz.PDF417Net.Encoding.Windows.WPF
 		/// </summary>
 		public int MatrixRows { get; private set; }
 
-		protected BitMatrix matrix;
+		private BitMatrix matrix;
 		protected int barHorizontalPixels;
 		protected int barVerticalPixels;
 

@@ -59,7 +59,7 @@ namespace Gma.QrCodeNet.Encoding.Windows.WPF
 		/// </summary>
 		public int MatrixWidth { get; private set; }
 
-		protected ByteMatrix matrix;
+		private ByteMatrix matrix;
 		protected int matrixModuleSize;
 
 		private static void OnCodeValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

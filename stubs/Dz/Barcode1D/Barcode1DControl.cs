@@ -114,7 +114,7 @@ namespace Dz.Barcode1D.Encoding.Windows.WPF
 		/// <summary>
 		/// Modules of the encoded symbol, true for a bar.
 		/// </summary>
-		protected bool[] modules;
+		private bool[] modules;
 		/// <summary>
 		/// Widths in printer pixels of the bars and spaces as shown, starting with a bar.
 		/// </summary>
