@@ -4,8 +4,6 @@ using System.Printing;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
 using Beldator.Helpers;
-using Beldator.PrintEditor.Controls;
-using Velnomex.WpfMyControls;
 using Microsoft.Win32;
 using System.Windows.Input;
 using printers;

@@ -158,7 +158,7 @@ namespace RenlaNor
 			protected set
 			{
 				if (value != null
-					&& value.CompareTo(CacheTable) == 0) return;
+					&& value == CacheTable) return;
 
 				if (value == null)
 					ClearValue(CacheTableProperty);
