@@ -122,7 +122,7 @@ namespace RenlaNor
             // names and as the placeholder, because Items.Clear removes it from the combo box.
             if (fieldItemNone == null) fieldItemNone = cboFieldName.Items[0] as ComboBoxItem;
             cboFieldName.Items.Clear();
-            if (DataManager.theDataManager.ExternalDataType != ExternalDataTypes.None)
+            if (DataManager.theDataManager.ExternalDataType != ExternalDataType.None)
             {
                 TableDesc tableDesc = DataManager.theDataManager.DataTableDesc;
                 if (tableDesc != null && tableDesc.FieldCount > 0)
@@ -255,12 +255,12 @@ namespace RenlaNor
                         break;
                     case DataType.Document:
                     case DataType.System:
-                        infoChange |= (selType == DataType.System ? InfoChangeType.SysVariable : InfoChangeType.DocVariable);
+                        infoChange |= (selType == DataType.System ? InfoChangeType.SystemData : InfoChangeType.DocumentData);
                         txtShownData.IsReadOnly = true;
                         cboVariableName.Focus();
                         break;
                     case DataType.DateTime:
-                        infoChange |= (InfoChangeType.DateNow | InfoChangeType.DateToday | InfoChangeType.TimeSS);
+                        infoChange |= (InfoChangeType.Date | InfoChangeType.Time | InfoChangeType.TimeSS);
                         txtShownData.IsReadOnly = true;
                         cboDateFormat.Focus();
                         break;
