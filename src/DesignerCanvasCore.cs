@@ -14,6 +14,7 @@ using Microsoft.Win32;
 using Beldator.Helpers;
 using Beldator.Utilities;
 using Dz.PaperLibrary;
+using Dz.PixelAlignControl;
 using RenlaNor.Objects;
 
 namespace RenlaNor
@@ -599,6 +600,13 @@ namespace RenlaNor
 
 		protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
 		{
+			// A click outside the text being edited ends the edit; the designer takes the keyboard
+			// for the commands.
+			if (!(InPlaceEdit && inPlaceTextBox.IsMouseOver))
+			{
+				EndInPlaceEdit(true);
+				if (!IsKeyboardFocusWithin) Focus();
+			}
 			// A double click on an item opens its properties.
 			if (e.ClickCount == 2 && e.ChangedButton == MouseButton.Left && CurrentObject == ObjectType.Select)
 			{
@@ -775,12 +783,17 @@ namespace RenlaNor
 			LabelDpiY = dpiY;
 			if (dpiX > 0)
 			{
+				// Inherited by the items, which align to the printer's dots.
+				PixelAlignControl.SetDpiX(this, dpiX);
+				PixelAlignControl.SetDpiY(this, dpiY);
 				double rate = viewZoomRate > 0 ? viewZoomRate : DefaultZoomRate;
 				viewZoomRate = 0;
 				SetViewZoomRate(rate);
 			}
 			else
 			{
+				ClearValue(PixelAlignControl.DpiXProperty);
+				ClearValue(PixelAlignControl.DpiYProperty);
 				RenderTransform = Transform.Identity;
 				InvokeZoomRateChanged();
 			}
