@@ -35,37 +35,42 @@ namespace RenlaNor
 	public partial class DesignerCanvas
 	{
 		#region Commands
-		public static readonly RoutedCommand FontList = new RoutedCommand("FontList", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontSize = new RoutedCommand("FontSize", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontBold = new RoutedCommand("FontBold", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontItalic = new RoutedCommand("FontItalic", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontUnderline = new RoutedCommand("FontUnderline", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontStrikethrough = new RoutedCommand("FontStrikethrough", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentLeft = new RoutedCommand("ContentLeft", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentCenter = new RoutedCommand("ContentCenter", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentRight = new RoutedCommand("ContentRight", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentJustify = new RoutedCommand("ContentJustify", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentVertTop = new RoutedCommand("ContentVertTop", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentVertCenter = new RoutedCommand("ContentVertCenter", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentVertBottom = new RoutedCommand("ContentVertBottom", typeof(DesignerCanvas));
-		public static readonly RoutedCommand ContentVertJustify = new RoutedCommand("ContentVertJustify", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontSizeUp = new RoutedCommand("FontSizeUp", typeof(DesignerCanvas));
-		public static readonly RoutedCommand FontSizeDown = new RoutedCommand("FontSizeDown", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignLeft = new RoutedCommand("AlignLeft", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignTop = new RoutedCommand("AlignTop", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignRight = new RoutedCommand("AlignRight", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignBottom = new RoutedCommand("AlignBottom", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignSameWidth = new RoutedCommand("AlignSameWidth", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignSameHeight = new RoutedCommand("AlignSameHeight", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignSameAll = new RoutedCommand("AlignSameAll", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignHorizontalCenter = new RoutedCommand("AlignHorizontalCenter", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignVerticalCenter = new RoutedCommand("AlignVerticalCenter", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignSameHorizontalGap = new RoutedCommand("AlignSameHorizontalGap", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignSameVerticalGap = new RoutedCommand("AlignSameVerticalGap", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignHorizontalSame = new RoutedCommand("AlignHorizontalSame", typeof(DesignerCanvas));
-		public static readonly RoutedCommand AlignVerticalSame = new RoutedCommand("AlignVerticalSame", typeof(DesignerCanvas));
+		public static readonly RoutedCommand FontList = Command("FontList");
+		public static readonly RoutedCommand FontSize = Command("FontSize");
+		public static readonly RoutedCommand FontBold = Command("FontBold");
+		public static readonly RoutedCommand FontItalic = Command("FontItalic");
+		public static readonly RoutedCommand FontUnderline = Command("FontUnderline");
+		public static readonly RoutedCommand FontStrikethrough = Command("FontStrikethrough");
+		public static readonly RoutedCommand ContentLeft = Command("ContentLeft");
+		public static readonly RoutedCommand ContentCenter = Command("ContentCenter");
+		public static readonly RoutedCommand ContentRight = Command("ContentRight");
+		public static readonly RoutedCommand ContentJustify = Command("ContentJustify");
+		public static readonly RoutedCommand ContentVertTop = Command("ContentVertTop");
+		public static readonly RoutedCommand ContentVertCenter = Command("ContentVertCenter");
+		public static readonly RoutedCommand ContentVertBottom = Command("ContentVertBottom");
+		public static readonly RoutedCommand ContentVertJustify = Command("ContentVertJustify");
+		public static readonly RoutedCommand FontSizeUp = Command("FontSizeUp");
+		public static readonly RoutedCommand FontSizeDown = Command("FontSizeDown");
+		public static readonly RoutedCommand AlignLeft = Command("AlignLeft");
+		public static readonly RoutedCommand AlignTop = Command("AlignTop");
+		public static readonly RoutedCommand AlignRight = Command("AlignRight");
+		public static readonly RoutedCommand AlignBottom = Command("AlignBottom");
+		public static readonly RoutedCommand AlignSameWidth = Command("AlignSameWidth");
+		public static readonly RoutedCommand AlignSameHeight = Command("AlignSameHeight");
+		public static readonly RoutedCommand AlignSameAll = Command("AlignSameAll");
+		public static readonly RoutedCommand AlignHorizontalCenter = Command("AlignHorizontalCenter");
+		public static readonly RoutedCommand AlignVerticalCenter = Command("AlignVerticalCenter");
+		public static readonly RoutedCommand AlignSameHorizontalGap = Command("AlignSameHorizontalGap");
+		public static readonly RoutedCommand AlignSameVerticalGap = Command("AlignSameVerticalGap");
+		public static readonly RoutedCommand AlignHorizontalSame = Command("AlignHorizontalSame");
+		public static readonly RoutedCommand AlignVerticalSame = Command("AlignVerticalSame");
 		/// <summary>CommandParameter: the angle added, "90", "-90" or "180".</summary>
-		public static readonly RoutedCommand Rotate = new RoutedCommand("Rotate", typeof(DesignerCanvas));
+		public static readonly RoutedCommand Rotate = Command("Rotate");
+
+		static RoutedCommand Command(string name)
+		{
+			return new RoutedCommand(name, typeof(DesignerCanvas));
+		}
 
 		void AddCommand(RoutedCommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
 		{
