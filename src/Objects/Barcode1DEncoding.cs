@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Dz.Barcode1D.Encoding.Windows.WPF;
+using Dz.Barcode1D.Encoding;
 using Dz.PixelAlignControl;
 
 namespace RenlaNor.Objects
