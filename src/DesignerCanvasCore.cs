@@ -156,11 +156,6 @@ namespace RenlaNor
 		public int LabelDpiX { get; protected set; }
 		public int LabelDpiY { get; protected set; }
 
-		public static readonly DependencyProperty LabelFileProperty =
-			DependencyProperty.Register("LabelFile", typeof(string), typeof(DesignerCanvas), new PropertyMetadata(string.Empty));
-		/// <summary>The open label file (empty for a new label), for the window title.</summary>
-		public string LabelFile { get { return (string)GetValue(LabelFileProperty); } protected set { SetValue(LabelFileProperty, value); } }
-		public static string theLabelFile { get { return DataManager.theLabelFile; } }
 
 		public event EventHandler ZoomRateChanged;
 		public event CenterViewRequestHandler CenterViewRequest;
@@ -809,7 +804,7 @@ namespace RenlaNor
 				labelDefinedImageFile.Dispose();
 				labelDefinedImageFile = null;
 			}
-			string imageFile = labelProperty.BackgroundFile.GetActualName(theLabelFile);
+			string imageFile = labelProperty.BackgroundFile.GetActualName(DataManager.theLabelFile);
 			string path = Group.GetPathName(labelProperty.LabelType);
 			if (string.IsNullOrEmpty(imageFile) && !string.IsNullOrEmpty(path))
 			{
@@ -929,7 +924,10 @@ namespace RenlaNor
 		protected void SetLabelFile(string fileName)
 		{
 			DataManager.theLabelFile = fileName ?? string.Empty;
-			LabelFile = DataManager.theLabelFile;
+			// The window title follows the open label file; MainWindow copies it to its title bar.
+			Window window = Window.GetWindow(this);
+			if (window != null)
+				window.Title = string.IsNullOrEmpty(DataManager.theLabelFile) ? Application.Current.Resources["NewLabelTitle"] as string : System.IO.Path.GetFileName(DataManager.theLabelFile);
 		}
 
 		/// <summary>Puts a label in the designer: its properties, data source and items.</summary>
@@ -1035,9 +1033,9 @@ namespace RenlaNor
 
 		public bool DoSaveAsFile()
 		{
-			SaveFileDialog dialog = new SaveFileDialog { Filter = LabelFileFilter, DefaultExt = App.EditFileExtension, FileName = theLabelFile };
+			SaveFileDialog dialog = new SaveFileDialog { Filter = LabelFileFilter, DefaultExt = App.EditFileExtension, FileName = DataManager.theLabelFile };
 			if (!dialog.ShowDialog(this)) return false;
-			string oldFile = theLabelFile, newFile = dialog.FileName;
+			string oldFile = DataManager.theLabelFile, newFile = dialog.FileName;
 			if (!string.Equals(oldFile, newFile, StringComparison.OrdinalIgnoreCase))
 			{
 				// File names kept relative to the label go on pointing at the same files.
@@ -1062,7 +1060,7 @@ namespace RenlaNor
 			switch (MyMessageBox.Show(this, Application.Current.Resources["SaveChangesConfirm"] as string, MessageBoxButton.YesNoCancel, MessageBoxImage.Question))
 			{
 			case MessageBoxResult.Yes:
-				return DoSaveFile(theLabelFile);
+				return DoSaveFile(DataManager.theLabelFile);
 			case MessageBoxResult.No:
 				return true;
 			default:
