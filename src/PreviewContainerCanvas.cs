@@ -5,11 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Dz.DataItems;
-using Dz.Helpers;
-using Dz.ImageConverter;
-using Dz.ZERODepth;
-using Dz.ZERODepth.Designer;
 
 namespace RenlaNor
 {

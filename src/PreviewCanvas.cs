@@ -1,0 +1,117 @@
+using System;
+using System.Collections;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace RenlaNor
+{
+    /// <summary>
+    /// Read-only designer of the preview: it shows copies of the label's printed items with the data
+    /// of DataManager's current record, zooms as the designer does and prints as the designer does.
+    /// </summary>
+    public class PreviewCanvas : Canvas
+    {
+        public const double MinZoomRate = 0.1;
+
+        /// <summary>The program's data, the same as the designer's.</summary>
+        public static DataManager theDataManager { get { return DataManager.theDataManager; } }
+
+        public LabelProperty labelProperty;
+        /// <summary>The designer's items; the canvas shows copies of them.</summary>
+        protected ArrayList labelItems = new ArrayList();
+        protected double viewZoomRate;
+
+        public int LabelDpiX { get; protected set; }
+        public int LabelDpiY { get; protected set; }
+        public Size Viewport { get; set; }
+        public double ViewZoomRate { get { return viewZoomRate; } set { viewZoomRate = value; } }
+
+        /// <summary>
+        /// Screen units for one unit of the label: at rate 1 one printer dot takes one screen unit.
+        /// Without the printer's DPI the label is shown unzoomed.
+        /// </summary>
+        public double HorizontalZoom { get { return LabelDpiX > 0 ? viewZoomRate * LabelDpiX / 96 : 1; } }
+        public double VerticalZoom { get { return LabelDpiY > 0 ? viewZoomRate * LabelDpiY / 96 : 1; } }
+
+        public event EventHandler ZoomRateChanged;
+
+        static PreviewCanvas()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(PreviewCanvas), new FrameworkPropertyMetadata(typeof(PreviewCanvas)));
+        }
+
+        public void LoadItems(ArrayList items, LabelProperty labelProperty)
+        {
+            this.labelProperty = labelProperty;
+            labelItems = items;
+            int dpiX = 0, dpiY = 0;
+            labelProperty.GetPrinterDpi(ref dpiX, ref dpiY);
+            LabelDpiX = dpiX;
+            LabelDpiY = dpiY;
+            Width = labelProperty.LabelWidth * 96 / 25.4;
+            Height = labelProperty.LabelHeight * 96 / 25.4;
+
+            Children.Clear();
+            foreach (DesignerItem item in LabelPrinter.CloneItems(items))
+                Children.Add(item);
+            RefreshItems();
+            // The zoom box starts at 100%.
+            SetViewZoomRate(0.7);
+        }
+
+        /// <summary>
+        /// Moves DataManager to the row and shows its data; a row outside the data changes nothing.
+        /// </summary>
+        public void SetPageIndex(int row)
+        {
+            if (theDataManager.MoveTo(row)) RefreshItems();
+        }
+
+        protected void RefreshItems()
+        {
+            foreach (UIElement element in Children)
+            {
+                DesignerItem item = element as DesignerItem;
+                if (item != null) LabelPrinter.ShowData(item);
+            }
+        }
+
+        public void DoPrint()
+        {
+            LabelPrinter.DoPrint(this, labelItems, labelProperty);
+            RefreshItems();
+        }
+
+        public bool SetViewZoomRate(double value)
+        {
+            // Same bounds and two-decimal truncation as the designer's zoom.
+            if (value < MinZoomRate) value = MinZoomRate;
+            else if (value > 5d) value = 5d;
+            value = (long)(value * 100d) / 100.0;
+            if (viewZoomRate == value) return false;
+
+            viewZoomRate = value;
+            if (!(LabelDpiX > 0)) return false;
+
+            RenderTransform = new ScaleTransform(HorizontalZoom, VerticalZoom);
+            if (ZoomRateChanged != null) ZoomRateChanged(this, EventArgs.Empty);
+            return true;
+        }
+
+        public void OnParentMouseDown(MouseButtonEventArgs e)
+        {
+            // Nothing on the preview can be selected; a press anywhere only takes the focus.
+            Focus();
+        }
+
+        public void OnParentMouseWheel(MouseWheelEventArgs e)
+        {
+            // Ctrl and the wheel zoom in or out by a tenth.
+            if ((Keyboard.Modifiers & ModifierKeys.Control) == 0) return;
+            SetViewZoomRate(viewZoomRate + (e.Delta > 0 ? 0.1 : -0.1));
+            e.Handled = true;
+        }
+    }
+}
