@@ -635,6 +635,17 @@ namespace RenlaNor
         private static string[] _PT3100PrintName;
 
         /// <summary>
+        /// Looks for PT3100P printers on the serial ports and names each "PT3100P " and its port,
+        /// so that IsPT3100P knows the name and GetPT3100PPrintInfo finds the device.
+        /// </summary>
+        public static string[] FindPT3100PPrinters()
+        {
+            _PT3100PDevices = PT3100P.GetDeviceList();
+            _PT3100PrintName = _PT3100PDevices.Select(device => "PT3100P " + device.Port).ToArray();
+            return _PT3100PrintName;
+        }
+
+        /// <summary>
         /// The two arrays are parallel: the name at index i belongs to the device at index i.
         /// Returns null while either array is unset or when no name matches exactly, with case
         /// counted.
@@ -674,7 +685,7 @@ namespace RenlaNor
             // Printers are ranked: 8 for names containing BrimeVio, 5 for names containing
             // Beldator, 4 for other printers whose driver reports one of the vendors, and 1 for
             // the rest.
-            string[] allIP = InstalledPrinters;
+            string[] allIP = InstalledPrinters.Concat(FindPT3100PPrinters()).ToArray();
             Array.Copy(InstalledPrinters, 0, allIP, 0, InstalledPrinters.Length);
 
             if (allIP != null && allIP.Count() > 0)
