@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents.Serialization;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps;
@@ -93,13 +94,13 @@ namespace RenlaNor
             if (job.AutoSeperatePage && pages > 1 && job.JobCopies > 1)
             {
                 for (int copy = 0; copy < job.JobCopies; copy++)
-                    for (int page = 0; page < pages; page++)
-                        order.Add(new KeyValuePair<int, int>(page, 1));
+                    for (int index = 0; index < pages; index++)
+                        order.Add(new KeyValuePair<int, int>(index, 1));
             }
             else
             {
-                for (int page = 0; page < pages; page++)
-                    order.Add(new KeyValuePair<int, int>(page, job.JobCopies));
+                for (int index = 0; index < pages; index++)
+                    order.Add(new KeyValuePair<int, int>(index, job.JobCopies));
             }
 
             // One set of copies is drawn for every page; the sequences start from the label's values.
