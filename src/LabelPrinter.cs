@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps;
 using Beldator.Helpers;
+using Dz.PixelAlignControl;
 using RenlaNor.Objects;
 using printers;
 
@@ -115,7 +116,10 @@ namespace RenlaNor
                 firstValues.Add(data.DataValue);
             }
             bool tapePrinter = MyLocalPrinters.IsPT3100P(printerName);
-            FrameworkElement page = CreatePage(items, labelProperty);
+            // The items are drawn in dots of the chosen printer.
+            int dpiX = 0, dpiY = 0;
+            new LabelProperty() { PrinterName = printerName }.GetPrinterDpi(ref dpiX, ref dpiY);
+            FrameworkElement page = CreatePage(items, labelProperty, dpiX, dpiY);
 
             job.PrinterSetting.ChangePrintParameters(true);
             try
@@ -160,9 +164,10 @@ namespace RenlaNor
 
         /// <summary>
         /// A white page holding the items in the label's size, turned as the print direction says
-        /// and moved by the label's left and top adjustments (units of 1/96 inch).
+        /// and moved by the label's left and top adjustments (units of 1/96 inch); the items align
+        /// to the dots of a printer of dpiX by dpiY (none given: 96).
         /// </summary>
-        public static FrameworkElement CreatePage(IEnumerable items, LabelProperty labelProperty)
+        public static FrameworkElement CreatePage(IEnumerable items, LabelProperty labelProperty, int dpiX, int dpiY)
         {
             double width = labelProperty.LabelWidth * 96 / 25.4;
             double height = labelProperty.LabelHeight * 96 / 25.4;
@@ -192,6 +197,11 @@ namespace RenlaNor
             page.Width = labelProperty.PrintLandscape ? height : width;
             page.Height = labelProperty.PrintLandscape ? width : height;
             page.Children.Add(label);
+            if (dpiX > 0)
+            {
+                PixelAlignControl.SetDpiX(page, dpiX);
+                PixelAlignControl.SetDpiY(page, dpiY);
+            }
             return page;
         }
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Dz.PixelAlignControl;
 
 namespace RenlaNor
 {
@@ -50,6 +51,12 @@ namespace RenlaNor
             labelProperty.GetPrinterDpi(ref dpiX, ref dpiY);
             LabelDpiX = dpiX;
             LabelDpiY = dpiY;
+            // The items align to the printer's dots.
+            if (dpiX > 0)
+            {
+                PixelAlignControl.SetDpiX(this, dpiX);
+                PixelAlignControl.SetDpiY(this, dpiY);
+            }
             Width = labelProperty.LabelWidth * 96 / 25.4;
             Height = labelProperty.LabelHeight * 96 / 25.4;
 
