@@ -115,10 +115,12 @@ namespace RenlaNor
 
         public void OnParentMouseWheel(MouseWheelEventArgs e)
         {
-            // Ctrl and the wheel zoom in or out by a tenth.
+            // Ctrl and the wheel zoom as in the designer: steps of 0.1 below 1, 0.2 below 2, 0.5 above.
             if ((Keyboard.Modifiers & ModifierKeys.Control) == 0) return;
-            SetViewZoomRate(viewZoomRate + (e.Delta > 0 ? 0.1 : -0.1));
             e.Handled = true;
+            int fixedRate = viewZoomRate < 1 ? 1 : (viewZoomRate < 2 ? 2 : 5);
+            int steps = 10 / fixedRate;
+            SetViewZoomRate((long)((viewZoomRate + 0.001) * steps) / (double)steps + (e.Delta > 0 ? fixedRate : -fixedRate) / 10.0);
         }
     }
 }
