@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Windows;
 
 namespace RenlaNor
 {
@@ -20,11 +19,8 @@ namespace RenlaNor
 		public ArrayList GetPrintItems()
 		{
 			ArrayList items = new ArrayList();
-			foreach (UIElement element in Children)
-			{
-				DesignerItem item = element as DesignerItem;
-				if (item != null && item.IsPrint) items.Add(item);
-			}
+			foreach (DesignerItem item in GetZOrderItems(false))
+				if (item.IsPrint) items.Add(item);
 			return items;
 		}
 	}
