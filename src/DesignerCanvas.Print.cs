@@ -5,11 +5,12 @@ namespace RenlaNor
 	public partial class DesignerCanvas
 	{
 		/// <summary>
-		/// Prints the label: the print setting dialog, then the pages (LabelPrinter.DoPrint).
+		/// Prints the label: the print setting dialog, then the pages (LabelPrinter.DoPrint). Sequence
+		/// values the label keeps after the job are a change of the label, as any edit.
 		/// </summary>
 		public void DoPrint()
 		{
-			LabelPrinter.DoPrint(this, GetPrintItems(), labelProperty);
+			LogChange(() => LabelPrinter.DoPrint(this, GetPrintItems(), labelProperty));
 		}
 
 		/// <summary>
