@@ -122,6 +122,7 @@ namespace RenlaNor
             FrameworkElement page = CreatePage(items, labelProperty, dpiX, dpiY);
 
             job.PrinterSetting.ChangePrintParameters(true);
+            bool printed = false;
             try
             {
                 PageWriter writer = tapePrinter ? (PageWriter)new PT3100PPageWriter(printerName) : new QueuePageWriter(printerName, page);
@@ -140,15 +141,16 @@ namespace RenlaNor
                     writer.Write(page, entry.Value);
                 }
                 writer.Close();
+                printed = true;
             }
             catch (Exception e)
             {
                 MyMessageBox.Show(owner, (string)Application.Current.Resources["CreatePrinterFailed"] + "\n" + e.Message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
-            // With SaveInfoAfterPrint the label goes on from the record and the sequence values
-            // that follow the last page; otherwise it goes back to the record it showed.
-            if (job.SaveInfoAfterPrint)
+            // After a job with SaveInfoAfterPrint the label goes on from the record and the sequence
+            // values that follow the last page; otherwise it goes back to the record it showed.
+            if (printed && job.SaveInfoAfterPrint)
             {
                 if (externalData) dataManager.MoveTo(firstRow + pages);
                 foreach (DesignerItem item in labelItems)
