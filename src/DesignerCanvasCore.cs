@@ -110,6 +110,12 @@ namespace RenlaNor
 			AddCommand(AlignHorizontalSame, AlignHorizontalSame_Executed, Alignment_Enabled_ChangePos2N);
 			AddCommand(AlignVerticalSame, AlignVerticalSame_Executed, Alignment_Enabled_ChangePos2N);
 			AddCommand(Rotate, Rotate_Executed, Selection_Enabled1N);
+			// The right-click menus' Properties: of the item when one is selected, else of the label.
+			CommandBindings.Add(new CommandBinding(ApplicationCommands.Properties, (sender, e) =>
+			{
+				if (SelectedCount == 1) OnItemProperty(FirstSelected(content => true), true);
+				else OnLabelProperty();
+			}));
 		}
 
 		bool? GetElementIsChecked(FrameworkElement element)
