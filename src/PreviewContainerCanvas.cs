@@ -187,6 +187,8 @@ namespace RenlaNor
 
         protected void SetDesignerBackground(Brush background)
         {
+            // null gives both back their own backgrounds.
+            if (background == null) { Container.ClearValue(BackgroundProperty); Designer.ClearValue(BackgroundProperty); return; }
             Container.Background = background;
             Designer.Background = background;
         }
@@ -217,14 +219,14 @@ namespace RenlaNor
         {
             base.OnPreviewDragLeave(e);
             e.Handled = true;
-            // Teal restores the idle background after the drag leaves or drops.
-            SetDesignerBackground(Brushes.Teal);
+            // The own backgrounds come back after the drag leaves or drops.
+            SetDesignerBackground(null);
         }
         protected override void OnPreviewDrop(DragEventArgs e)
         {
             base.OnPreviewDrop(e);
             e.Handled = true;
-            SetDesignerBackground(Brushes.Teal);
+            SetDesignerBackground(null);
 
             string file = GetDragFile(e);
         }
