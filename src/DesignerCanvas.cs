@@ -703,7 +703,7 @@ namespace RenlaNor
 		}
 		
 
-		static double GetFixedZoomRate(double zoomRate, int fixedRate)
+		internal static double GetFixedZoomRate(double zoomRate, int fixedRate)
 		{
 			// Integer division: fixedRate of 1, 2, 5 or 10 gives steps of 10, 5, 2 or 1, so
 			// zoomRate 1.37 with fixedRate 2 yields (long)(6.85)/5 = 1.2. A fixedRate of 0 throws,

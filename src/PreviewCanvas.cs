@@ -119,8 +119,7 @@ namespace RenlaNor
             if ((Keyboard.Modifiers & ModifierKeys.Control) == 0) return;
             e.Handled = true;
             int fixedRate = viewZoomRate < 1 ? 1 : (viewZoomRate < 2 ? 2 : 5);
-            int steps = 10 / fixedRate;
-            SetViewZoomRate((long)((viewZoomRate + 0.001) * steps) / (double)steps + (e.Delta > 0 ? fixedRate : -fixedRate) / 10.0);
+            SetViewZoomRate(DesignerCanvas.GetFixedZoomRate(viewZoomRate + 0.001, fixedRate) + (e.Delta > 0 ? fixedRate : -fixedRate) / 10.0);
         }
     }
 }
