@@ -134,22 +134,7 @@ namespace Dz.PDF417Net.Encoding.Windows.WPF
 			var helper = GetPixelAlignHelper();
 			double moduleWidth = helper.PixelToWidth(barHorizontalPixels);
 			double rowHeight = helper.PixelToHeight(barVerticalPixels);
-			for (int y = 0; y < MatrixRows; y++)
-			{
-				for (int x = 0; x < MatrixCols; )
-				{
-					if (!matrix[x, y])
-					{
-						x++;
-						continue;
-					}
-					int start = x;
-					while (x < MatrixCols && matrix[x, y])
-						x++;
-					drawingContext.DrawRectangle(Foreground, null,
-						new Rect(start * moduleWidth, y * rowHeight, (x - start) * moduleWidth, rowHeight));
-				}
-			}
+			DrawModules(drawingContext, (x, y) => matrix[x, y], MatrixCols, MatrixRows, 0, 0, moduleWidth, rowHeight);
 		}
 	}
 }

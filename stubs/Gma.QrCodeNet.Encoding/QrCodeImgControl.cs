@@ -107,22 +107,7 @@ namespace Gma.QrCodeNet.Encoding.Windows.WPF
 			double moduleWidth = helper.PixelToWidth(matrixModuleSize);
 			double moduleHeight = helper.PixelToHeight(matrixModuleSize);
 			int quiet = (int)QuietZoneModule;
-			for (int y = 0; y < matrix.Height; y++)
-			{
-				for (int x = 0; x < matrix.Width; )
-				{
-					if (matrix[x, y] != 1)
-					{
-						x++;
-						continue;
-					}
-					int start = x;
-					while (x < matrix.Width && matrix[x, y] == 1)
-						x++;
-					drawingContext.DrawRectangle(Foreground, null,
-						new Rect((quiet + start) * moduleWidth, (quiet + y) * moduleHeight, (x - start) * moduleWidth, moduleHeight));
-				}
-			}
+			DrawModules(drawingContext, (x, y) => matrix[x, y] == 1, matrix.Width, matrix.Height, quiet, quiet, moduleWidth, moduleHeight);
 		}
 	}
 }

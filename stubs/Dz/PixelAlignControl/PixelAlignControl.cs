@@ -1,6 +1,8 @@
 // Stands in for the maker's outside library Dz (Dz.PixelAlignControl), which can't be had.
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace Dz.PixelAlignControl
 {
@@ -39,6 +41,31 @@ namespace Dz.PixelAlignControl
 		public PixelAlignHelper GetPixelAlignHelper()
 		{
 			return new PixelAlignHelper(GetDpiX(this), GetDpiY(this));
+		}
+
+		/// <summary>
+		/// Draws the dark modules of a 2D code row by row, each run of dark modules as one rectangle,
+		/// from the module (left, top) on.
+		/// </summary>
+		protected void DrawModules(DrawingContext drawingContext, Func<int, int, bool> isDark, int cols, int rows,
+			int left, int top, double moduleWidth, double moduleHeight)
+		{
+			for (int y = 0; y < rows; y++)
+			{
+				for (int x = 0; x < cols; )
+				{
+					if (!isDark(x, y))
+					{
+						x++;
+						continue;
+					}
+					int start = x;
+					while (x < cols && isDark(x, y))
+						x++;
+					drawingContext.DrawRectangle(Foreground, null,
+						new Rect((left + start) * moduleWidth, (top + y) * moduleHeight, (x - start) * moduleWidth, moduleHeight));
+				}
+			}
 		}
 	}
 
