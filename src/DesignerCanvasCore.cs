@@ -560,8 +560,10 @@ namespace RenlaNor
 		{
 			Control content = CreateContent(type);
 			if (content == null) return;
-			// Laid out first at the size of the label, so the content can measure itself.
-			DesignerItem item = new DesignerItem { Content = content, Width = Width, Height = Height };
+			// Laid out first at the size of the label, so the content can measure itself; a code at
+			// the default size, since its modules grow with the space it is given.
+			bool code = type == ObjectType.Barcode1D || type == ObjectType.Barcode2D;
+			DesignerItem item = new DesignerItem { Content = content, Width = code ? DefaultItemSize : Width, Height = code ? DefaultItemSize : Height };
 			LogChange(() =>
 			{
 				SetPos(item, point.X, point.Y);

@@ -38,6 +38,9 @@ namespace RenlaNor
 			// as well as the ESC key work from the get-go
 			System.Windows.Input.FocusManager.SetFocusedElement(this, MyDesigner);
 
+			// The title bar follows the window title, which the designer sets on every new, open and save.
+			System.ComponentModel.DependencyPropertyDescriptor.FromProperty(TitleProperty, typeof(Window)).AddValueChanged(this, (s, e) => xWindowTitle.Content = Title);
+
 			SystemInfo.CheckChange();
 
 			//自动记住窗口位置
@@ -317,7 +320,7 @@ namespace RenlaNor
 			double size = 0;
 			if(fontSize.GetSize(ref size))
 			{
-				foreach(DesignerItem item in MyDesigner.SelectedItems)
+				foreach(var item in MyDesigner.SelectedItems)
 					MyDesigner.SetItemFontSize(item, size);
 			}
 			CommandManager.InvalidateRequerySuggested();
@@ -334,7 +337,7 @@ namespace RenlaNor
 			if(item == null)
 				return;
 			var fontFamily = item.FontFamily;
-			foreach(DesignerItem designItem in MyDesigner.SelectedItems)
+			foreach(var designItem in MyDesigner.SelectedItems)
 			{
 				var ctrl = designItem.Content;
 				// Only items whose content supports a font family are changed; a failure on one
