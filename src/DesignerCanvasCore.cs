@@ -453,20 +453,14 @@ namespace RenlaNor
 		#region Copy and paste
 		protected static string ItemsToXaml(ICollection items)
 		{
-			// The items are held in an ItemsControl, which takes any object as an item.
-			StringBuilder xaml = new StringBuilder("<ItemsControl xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">");
-			foreach (object item in items)
-				xaml.Append(XamlWriter.Save(item));
-			return xaml.Append("</ItemsControl>").ToString();
+			// Written in one call as the items of a list, whose namespace is not the program's, so
+			// that they carry its prefix (kmlms:DesignerItem), by which SystemInfo knows a copy.
+			return XamlWriter.Save(new ArrayList(items));
 		}
 
 		protected static ArrayList XamlToItems(string xaml)
 		{
-			ItemsControl holder = XamlReader.Parse(xaml) as ItemsControl;
-			if (holder == null) return null;
-			ArrayList items = new ArrayList(holder.Items);
-			holder.Items.Clear();
-			return items;
+			return XamlReader.Parse(xaml) as ArrayList;
 		}
 
 		public string ItemsToXamlContent(ICollection items)

@@ -17,7 +17,9 @@ namespace RenlaNor
 			this.window = window;
 			this.registryPath = registryPath;
 			window.SourceInitialized += (s, e) => Restore();
-			window.Closed += (s, e) => Save();
+			// Saved while the window still has its place, after the owner's own Closing handler
+			// (attached before this one) has let the close go on.
+			window.Closing += (s, e) => { if(!e.Cancel) Save(); };
 		}
 
 		private void Restore()

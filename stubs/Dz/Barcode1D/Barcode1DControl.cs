@@ -1,6 +1,7 @@
 // Stands in for the maker's outside library Dz (Dz.Barcode1D.Encoding.Windows.WPF), which can't be had.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
@@ -99,6 +100,10 @@ namespace Dz.Barcode1D.Encoding.Windows.WPF
 			get { return (double)GetValue(BarcodeTextMarginProperty); }
 			set { SetValue(BarcodeTextMarginProperty, value); }
 		}
+		/// <summary>
+		/// Set by the owner from its own underline and strikethrough, so it is not written with it.
+		/// </summary>
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public TextDecorationCollection TextDecorations { get; set; }
 
 		/// <summary>
