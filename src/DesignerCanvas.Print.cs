@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Windows;
 
 namespace RenlaNor
 {
@@ -6,11 +7,12 @@ namespace RenlaNor
 	{
 		/// <summary>
 		/// Prints the label: the print setting dialog, then the pages (LabelPrinter.DoPrint). Sequence
-		/// values the label keeps after the job are a change of the label, as any edit.
+		/// values the label keeps after the job are a change of the label, as any edit. The dialog
+		/// belongs to owner, or else to the designer.
 		/// </summary>
-		public void DoPrint()
+		public void DoPrint(FrameworkElement owner = null)
 		{
-			LogChange(() => LabelPrinter.DoPrint(this, GetPrintItems(), labelProperty));
+			LogChange(() => LabelPrinter.DoPrint(owner ?? this, GetPrintItems(), labelProperty));
 		}
 
 		/// <summary>

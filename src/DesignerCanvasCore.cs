@@ -943,6 +943,9 @@ namespace RenlaNor
 			DataManager dataManager = DataManager.theDataManager;
 			dataManager.ClearCache();
 			dataManager.CurrentRow = 0;
+			// A source that gives no rows leaves no record of the label before.
+			dataManager.CurrentValues = null;
+			dataManager.DataTotalRows = 0;
 			dataManager.ExternalDataType = data == null ? ExternalDataType.None : data.ExternalDataType;
 			dataManager.ConnectionString = data == null ? null : data.ConnectionString;
 			dataManager.DataTableDesc = data == null ? null : data.DataTableDesc;

@@ -131,6 +131,11 @@ namespace RenlaNor
             // The same source keeps its current record; another one starts at the first.
             bool sameSource = type == theDataManager.ExternalDataType && connection.CompareTo(theDataManager.ConnectionString) == 0
                 && theDataManager.DataTableDesc != null && table != null && table.CompareTo(theDataManager.DataTableDesc.Name) == 0;
+            // What the data manager holds, put back when the new source fails.
+            ExternalDataType oldType = theDataManager.ExternalDataType;
+            SuperFileName oldConnection = theDataManager.ConnectionString;
+            TableDesc oldTableDesc = theDataManager.DataTableDesc;
+            int oldRow = theDataManager.CurrentRow;
             theDataManager.ClearCache();
             theDataManager.ExternalDataType = type;
             if (!sameSource) theDataManager.CurrentRow = 0;
@@ -147,6 +152,11 @@ namespace RenlaNor
                 theDataManager.DataTableDesc = new TableDesc(new TableName(table), null);
                 if (!theDataManager.CacheData())
                 {
+                    theDataManager.ExternalDataType = oldType;
+                    theDataManager.ConnectionString = oldConnection;
+                    theDataManager.DataTableDesc = oldTableDesc;
+                    theDataManager.CurrentRow = oldRow;
+                    theDataManager.CacheData();
                     MyMessageBox.Show(this, (string)Application.Current.Resources["ExternalDataFailed"],
                         MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;

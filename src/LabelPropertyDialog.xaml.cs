@@ -63,8 +63,9 @@ namespace RenlaNor
 				cboLabelType.SelectedIndex = 0;
 			}
 			// The label list is rebuilt later at input priority so the window shows first; until
-			// then the combo holds only a single placeholder item named after the saved type.
-			this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => BuildLabelList(labelProperty.LabelType)), DispatcherPriority.Input);
+			// then the combo holds only a single placeholder item named after the saved type. The
+			// rebuild is an internal change, so it keeps the label's own settings.
+			this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => { internalChange = true; BuildLabelList(labelProperty.LabelType); internalChange = false; }), DispatcherPriority.Input);
 
 			txtLabelWidth.Text = MyLengthHelper.ToString(labelProperty.LabelWidth);
 			txtLabelHeight.Text = MyLengthHelper.ToString(labelProperty.LabelHeight);

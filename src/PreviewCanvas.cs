@@ -60,10 +60,7 @@ namespace RenlaNor
             Width = labelProperty.LabelWidth * 96 / 25.4;
             Height = labelProperty.LabelHeight * 96 / 25.4;
 
-            Children.Clear();
-            foreach (DesignerItem item in LabelPrinter.CloneItems(items))
-                Children.Add(item);
-            RefreshItems();
+            ShowCopies();
             // The zoom box starts at 100%.
             SetViewZoomRate(0.7);
         }
@@ -76,6 +73,15 @@ namespace RenlaNor
             if (theDataManager.MoveTo(row)) RefreshItems();
         }
 
+        /// <summary>Shows new copies of the label's items with the data of the current record.</summary>
+        protected void ShowCopies()
+        {
+            Children.Clear();
+            foreach (DesignerItem item in LabelPrinter.CloneItems(labelItems))
+                Children.Add(item);
+            RefreshItems();
+        }
+
         protected void RefreshItems()
         {
             foreach (UIElement element in Children)
@@ -85,10 +91,19 @@ namespace RenlaNor
             }
         }
 
+        /// <summary>
+        /// Prints through the designer that holds the label's items, so that the label logs the
+        /// print as one from the designer; then shows what the next print prints.
+        /// </summary>
         public void DoPrint()
         {
-            LabelPrinter.DoPrint(this, labelItems, labelProperty);
-            RefreshItems();
+            DesignerItem first = labelItems.Count > 0 ? labelItems[0] as DesignerItem : null;
+            DesignerCanvas designer = first == null ? null : first.Parent as DesignerCanvas;
+            if (designer != null)
+                designer.DoPrint(this);
+            else
+                LabelPrinter.DoPrint(this, labelItems, labelProperty);
+            ShowCopies();
         }
 
         public bool SetViewZoomRate(double value)

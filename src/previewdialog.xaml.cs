@@ -131,9 +131,26 @@ namespace RenlaNor
             }
         }
 
+        /// <summary>
+        /// Finds a record, or goes to one by its number, and shows it.
+        /// </summary>
+        private void xBtnSearch_Click(object sender, RoutedEventArgs e)
+        {
+            if (PreviewCanvas.theDataManager.CurrentValues != null && PreviewCanvas.theDataManager.SearchExternalData(this))
+            {
+                MyDesigner.SetPageIndex(PreviewCanvas.theDataManager.CurrentRow);
+
+                xLabelPageIndex.Content = (PreviewCanvas.theDataManager.CurrentRow + 1).ToString() + " / " + PreviewCanvas.theDataManager.CacheCount.ToString();
+            }
+        }
+
         private void xBtnPrint_Click(object sender, RoutedEventArgs e)
         {
             MyDesigner.DoPrint();
+
+            // A job that keeps its data goes on from the record after its last page.
+            if (PreviewCanvas.theDataManager.CurrentValues != null)
+                xLabelPageIndex.Content = (PreviewCanvas.theDataManager.CurrentRow + 1).ToString() + " / " + PreviewCanvas.theDataManager.CacheCount.ToString();
         }
     }
 }
