@@ -217,7 +217,12 @@ namespace RenlaNor
         protected void SetDesignerBackground(Brush background)
         {
             // null gives both back their own backgrounds.
-            if (background == null) { Container.ClearValue(BackgroundProperty); Designer.ClearValue(BackgroundProperty); return; }
+            if (background == null)
+            {
+                Container.ClearValue(BackgroundProperty);
+                Designer.ClearValue(BackgroundProperty);
+                return;
+            }
             Container.Background = background;
             Designer.Background = background;
         }
