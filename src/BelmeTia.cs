@@ -187,7 +187,7 @@ namespace RenlaNor
                     break;
             }
 
-            return bMinus ? "-" + s : s;
+            return bMinus && s != "0" ? "-" + s : s;
         }
 
         /// <summary>
@@ -225,8 +225,9 @@ namespace RenlaNor
             if (!double.TryParse(s, out d))
                 d = defaultValue;
 
-            // Rounds to two decimals: "1.256" gives 125.6 + 0.5, truncated to 126, which is 1.26.
-            return (long)(d * 100.0 + 0.5) / 100.0;
+            // Rounds to two decimals, halves away from zero: "1.256" gives 125.6 + 0.5, truncated
+            // to 126, which is 1.26; "-1.5" gives -150 - 0.5, truncated to -150, which is -1.5.
+            return (long)(d * 100.0 + (d < 0 ? -0.5 : 0.5)) / 100.0;
         }
     }
 

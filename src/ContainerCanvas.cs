@@ -149,7 +149,7 @@ namespace RenlaNor
             #region 新加
             // Space left for the designer inside the margins, never below 100 on either side, even
             // when the control is tiny.
-            Size tmpSize = new Size(ScrollView.Width - HorizontalMargin * 2, ScrollView.Height - VerticalMargin * 2);
+            Size tmpSize = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin * 2), Math.Max(0, ScrollView.Height - VerticalMargin * 2));
             if (tmpSize.Width < 100)
                 tmpSize.Width = 100;
             if (tmpSize.Height < 100)

@@ -537,15 +537,14 @@ namespace RenlaNor
 		}
 		private void AlignSameAll_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			// Filters on INChangeHeight only, so an item that cannot change width still gets its
-			// width set here.
+			// An item that cannot change width gets only the height.
 			DesignerItem first = FirstSelected(content => !(content is INChangeHeight));
 			if (first == null) return;
 			double width = first.Width, height = first.Height;
 			foreach (DesignerItem item in this.SelectedItems)
 			{
 				if (item != first && !(item.Content is INChangeHeight))
-					ChangeDimension(item, width, height);
+					ChangeDimension(item, item.Content is INChangeWidth ? (double?)null : width, height);
 			}
 			CommandManager.InvalidateRequerySuggested();
 		}

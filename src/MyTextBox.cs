@@ -35,8 +35,7 @@ namespace RenlaNor
             // 10 wide and 5 high.
             Size sz = MeasureOverride(new Size(10000, 10000));
             if (sz.Width < 10) sz.Width = 10;
-            // Height below 10 is set to 5, not 10.
-            if (sz.Height < 10) sz.Height = 5;
+            if (sz.Height < 5) sz.Height = 5;
             return sz;
         }
 

@@ -123,7 +123,7 @@ namespace RenlaNor
 
             // The viewport handed to the designer is the view minus both margins, clamped to at
             // least 100 on each axis.
-            Size viewerport = new Size(ScrollView.Width - HorizontalMargin*2, ScrollView.Height - VerticalMargin*2);
+            Size viewerport = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin*2), Math.Max(0, ScrollView.Height - VerticalMargin*2));
             if (viewerport.Width < 100) viewerport.Width = 100;
             if (viewerport.Height < 100) viewerport.Height = 100;
             Designer.Viewport = viewerport;

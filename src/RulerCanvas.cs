@@ -52,11 +52,7 @@ namespace RenlaNor
         public static readonly DependencyProperty VerticalZoomProperty = DependencyProperty.Register("VerticalZoom", typeof(double), typeof(RulerCanvas),
             new UIPropertyMetadata(1.0, new PropertyChangedCallback(OnVisualValueChanged)));
 
-        /// <summary>
-        /// The registered name differs from the CLR wrapper NegativeForeground, so bindings in
-        /// markup must use "NegativeForegroundOffset".
-        /// </summary>
-        public static readonly DependencyProperty NegativeForegroundProperty = DependencyProperty.Register("NegativeForegroundOffset", typeof(Brush), typeof(RulerCanvas),
+        public static readonly DependencyProperty NegativeForegroundProperty = DependencyProperty.Register("NegativeForeground", typeof(Brush), typeof(RulerCanvas),
             new UIPropertyMetadata(Brushes.Red, new PropertyChangedCallback(OnVisualValueChanged)));
 
         [EditorBrowsable(EditorBrowsableState.Always)]

@@ -237,7 +237,7 @@ namespace RenlaNor.Objects
             Control.FontSizeProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(9.0, OnVisualValueChanged, OnDummyCoerceValueCallback));
             Control.FontStretchProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(OnVisualValueChanged, OnDummyCoerceValueCallback));
             Control.FontStyleProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(OnVisualValueChanged, OnDummyCoerceValueCallback));
-            Control.FontWeightProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(FontWeights.UltraBlack, OnVisualValueChanged, OnDummyCoerceValueCallback));
+            Control.FontWeightProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(FontWeights.Normal, OnVisualValueChanged, OnDummyCoerceValueCallback));
             Control.ForegroundProperty.OverrideMetadata(typeof(FullTextBlock), new FrameworkPropertyMetadata(Brushes.Black, OnVisualValueChanged, OnDummyCoerceValueCallback));
         }
 

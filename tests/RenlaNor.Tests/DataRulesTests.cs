@@ -33,6 +33,7 @@ namespace RenlaNor.Tests
             try
             {
                 Assert.Equal(1.26, MyLengthHelper.FromString("1.256"));
+                Assert.Equal(-1.5, MyLengthHelper.FromString("-1.5"));
                 Assert.Equal(2.35, MyLengthHelper.FromString("mm", 2.345));
                 Assert.Equal(0.0, MyLengthHelper.FromString(null));
             }

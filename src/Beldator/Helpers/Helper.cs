@@ -51,14 +51,16 @@ namespace Beldator.Helpers
         public static MessageBoxResult Show(System.Windows.DependencyObject owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
         {
             // Brackets the box with DZSpyCenterToActive(1) and (0). A null owner, or one not
-            // inside a window, falls back to the main window.
+            // inside a window, falls back to the main window; with none, the box has no owner.
             using (SpyCenterToActive spy = new SpyCenterToActive())
             {
                 Window ow = WindowExtension.GetOwner(owner);
                 // Both a null and an empty caption take ApplicationTitle.
                 if (string.IsNullOrEmpty(caption))
                     caption = ApplicationTitle; 
-                return MessageBox.Show(ow, messageBoxText, caption, button, icon, defaultResult, options);
+                return ow == null
+                    ? MessageBox.Show(messageBoxText, caption, button, icon, defaultResult, options)
+                    : MessageBox.Show(ow, messageBoxText, caption, button, icon, defaultResult, options);
             }
         }
     }
@@ -134,9 +136,9 @@ namespace Beldator.Helpers
 
         public void Dispose()
         {
-            // The cursor is restored only if the current override still differs from the saved
-            // one.
-            if (this != s_Instance || savedCursor == System.Windows.Input.Mouse.OverrideCursor) return;
+            // The instance that took effect restores the saved cursor and lets later instances
+            // take effect again.
+            if (this != s_Instance) return;
             s_Instance = null;
                 System.Windows.Input.Mouse.OverrideCursor = savedCursor;
                 savedCursor = System.Windows.Input.Mouse.OverrideCursor;
