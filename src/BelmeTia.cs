@@ -724,9 +724,12 @@ namespace RenlaNor
                 // it is not in the list the first entry is used.
                 if (this.SelectedIndex < 0 && this.Items.Count > 0)
                 {
-                    System.Printing.LocalPrintServer pp = new LocalPrintServer();
-                    if (pp.DefaultPrintQueue != null)
-                        SelectedPrinter = pp.DefaultPrintQueue.Name;
+                    using (System.Printing.LocalPrintServer pp = new LocalPrintServer())
+                    using (PrintQueue queue = pp.DefaultPrintQueue)
+                    {
+                        if (queue != null)
+                            SelectedPrinter = queue.Name;
+                    }
                     if (this.SelectedIndex < 0)
                         this.SelectedIndex = 0;
                 }

@@ -31,8 +31,8 @@ namespace RenlaNor
             PrintJobSetting ret = MemberwiseClone() as PrintJobSetting;
             if (ret == null) return null;
             // The clone gets its own PrinterSetting copy so editing one job's printer settings
-            // does not change the other; a null PrinterSetting throws here.
-            ret.PrinterSetting = PrinterSetting.Clone();
+            // does not change the other; a null PrinterSetting stays null.
+            ret.PrinterSetting = PrinterSetting?.Clone();
             return ret;
         }
 

@@ -54,17 +54,16 @@ namespace printers
 
             writableBitmap.CopyPixels(surroundingsColors, surroundingsStride, 0);
 
-            // Steps through the pixels 4 bytes at a time and tests only the first byte of each
-            // against 150.
-            for (int i = 0; i < surroundingsColors.Length / 4; i++)    // 黑白化并灰度化
+            // Steps through the pixels bytesPerPixel bytes at a time and tests only the first byte
+            // of each against 150.
+            for (int i = 0; i < surroundingsColors.Length / bytesPerPixel; i++)    // 黑白化并灰度化
             {
                 byte BW = 0;
                 byte val = 0;
-                BW = (byte)((surroundingsColors[i * 4] > 150) ? 0xff : 0x00);
+                BW = (byte)((surroundingsColors[i * bytesPerPixel] > 150) ? 0xff : 0x00);
                 val = (byte)((BW == 0xff) ? 0 : 1);
-                surroundingsColors[i * 4] = BW;
-                surroundingsColors[i * 4 + 1] = BW;
-                surroundingsColors[i * 4 + 2] = BW;
+                for (int c = 0; c < Math.Min(bytesPerPixel, 3); c++)
+                    surroundingsColors[i * bytesPerPixel + c] = BW;
 
                 UInt16 x = (UInt16)(i % imageWidth);
                 UInt16 y = (UInt16)(i / imageWidth);
@@ -106,6 +105,7 @@ namespace printers
                 catch
                 {
                     serial.Close();
+                    throw;
                 }
             }
         }
@@ -148,26 +148,25 @@ namespace printers
         private static void PrintThreadProcess()
         {
             CmdProcess cp = new CmdProcess();
+            bool drained = false;
             try
             {
                 if (cp.Open(printConfig.device.Port))
                 {
                     _IsBusy = true;
-                    // The thread ends once the queue is empty. Jobs queued after that need another
-                    // StartPrint call.
-                    while (PrintQueue.Count > 0)
+                    // The thread ends once the queue is empty, or when the printer is still busy
+                    // after ten status polls; the jobs left then wait for the next StartPrint.
+                    while (!(drained = PrintQueue.IsEmpty) && cp.WaitBusy(10))
                     {
                         PrintBuffer pb;
                         if (PrintQueue.TryDequeue(out pb))
                         {
-                            bool bResult = cp.WaitBusy(10);
                             cp.CleanPrintBuffer();
                             cp.PrintBufferWrite(pb.PrintData);
                             cp.SetPrintConfig(printConfig.margin, printConfig.depth, printConfig.autoCut, printConfig.mirrowEn);
                             cp.StartPrint((ushort)pb.PrintData.GetLength(1), pb.Quantity);
                             // The pause scales with label width: 700 columns give 700 * 1500 / 70
-                            // = 15000 ms before the next job is taken. Jobs also wait up to 10
-                            // status polls in WaitBusy before being sent.
+                            // = 15000 ms before the next job is taken.
                             Thread.Sleep(pb.PrintData.GetLength(1) * 1500 / 70);
                         }
                     }
@@ -178,9 +177,12 @@ namespace printers
             {
                 cp.Close();
             }
-            // Cleared so that the next StartPrint can create a new thread.
+            // Cleared so that the next StartPrint can create a new thread. A job queued while the
+            // thread was ending, after it found the queue empty, is started here.
             _IsBusy = false;
             _PrintThread = null;
+            if (drained)
+                StartPrint();
         }
 
         /// <summary>
@@ -188,12 +190,15 @@ namespace printers
         /// </summary>
         public static void StartPrint()
         {
-            if (PrintQueue.Count > 0)
+            lock (PrintQueue)
             {
-                if (_PrintThread == null)
+                if (PrintQueue.Count > 0)
                 {
-                    _PrintThread = new Thread(PrintThreadProcess);
-                    _PrintThread.Start();
+                    if (_PrintThread == null)
+                    {
+                        _PrintThread = new Thread(PrintThreadProcess);
+                        _PrintThread.Start();
+                    }
                 }
             }
         }
@@ -415,9 +420,9 @@ namespace printers
             EnumState _state = EnumState.Init;
             List<byte> _buf = new List<byte>();
             /// <summary>
-            /// Static, so every CmdProcess instance shares one port, and each Open replaces it.
+            /// Each CmdProcess has its own port, so a probe does not take the print thread's.
             /// </summary>
-            private static SerialPort _serial = new SerialPort();
+            private SerialPort _serial = new SerialPort();
             private Queue<CmdStruct> _receiveBuf = new Queue<CmdStruct>();
             private Mutex _mutex = new Mutex();
             private byte _sequenceNo = 0;
@@ -429,16 +434,22 @@ namespace printers
             {
                 byte[] buf = new byte[1024];
                 int count = (sender as SerialPort).Read(buf, 0, buf.Length);
-                for (int i = 0; i < count; i++)
+                lock (_receiveBuf)
                 {
-                    PutData(buf[i]);
+                    for (int i = 0; i < count; i++)
+                    {
+                        PutData(buf[i]);
+                    }
                 }
             }
             private void Clear()
             {
-                _state = EnumState.Init;
-                _buf.Clear();
-                _receiveBuf.Clear();
+                lock (_receiveBuf)
+                {
+                    _state = EnumState.Init;
+                    _buf.Clear();
+                    _receiveBuf.Clear();
+                }
             }
             public bool OpenTest(byte port, ref DeviceInfo deviceInfo)
             {
@@ -540,10 +551,13 @@ namespace printers
             {
                 for (int i = 0; i < timeout; i++)
                 {
-                    if (_receiveBuf.Count > 0)
+                    lock (_receiveBuf)
                     {
-                        rsp = _receiveBuf.Dequeue();
-                        return true;
+                        if (_receiveBuf.Count > 0)
+                        {
+                            rsp = _receiveBuf.Dequeue();
+                            return true;
+                        }
                     }
                     Thread.Sleep(1);
                 }
@@ -554,11 +568,18 @@ namespace printers
             {
                 if (_mutex.WaitOne(timeout))
                 {
-                    // Stale frames are discarded before sending, so whatever arrives next is taken
-                    // as this command's reply.
-                    Clear();
-                    Send(cmd);
-                    return Receive(ref rsp, timeout);
+                    try
+                    {
+                        // Stale frames are discarded before sending, so whatever arrives next is
+                        // taken as this command's reply.
+                        Clear();
+                        Send(cmd);
+                        return Receive(ref rsp, timeout);
+                    }
+                    finally
+                    {
+                        _mutex.ReleaseMutex();
+                    }
                 }
                 return false;
             }

@@ -5,7 +5,7 @@ using System.Threading;
 using printers;
 using Xunit;
 
-// CmdProcess keeps its serial port in a static field, so tests that open ports must not overlap.
+// PT3100P keeps its print queue and settings in static fields, so tests that print must not overlap.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RenlaNor.Tests

@@ -48,6 +48,13 @@ namespace RenlaNor.Tests
                 Assert.True(cp.Open(printer.PortName));
                 try
                 {
+                    // A probe of another port meanwhile, as while a job prints, leaves this one's.
+                    using (var other = new FakePrinter())
+                    {
+                        var probe = new PT3100P.CmdProcess();
+                        Assert.True(probe.Open(other.PortName));
+                        probe.Close();
+                    }
                     Assert.True(cp.ConnectCheck());
                     string model = "";
                     Assert.True(cp.GetModelNo(ref model));
