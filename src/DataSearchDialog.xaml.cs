@@ -97,7 +97,7 @@ namespace RenlaNor
         {
             if ((table == null) || (condition == null))
                 return (-1);
-            if ((condition.nFieldIndex >= table.Columns.Count) 
+            if ((condition.nFieldIndex < 0) || (condition.nFieldIndex >= table.Columns.Count) 
                 || (startRow >= table.Rows.Count))
                 return (-1);
 

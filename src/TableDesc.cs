@@ -26,8 +26,7 @@ namespace RenlaNor
         }
 
         /// <summary>
-        /// Equal names with different field counts always give 1, whichever side has more fields,
-        /// so this order is not symmetric in that case.
+        /// Equal names with different field counts put the one with fewer fields first.
         /// </summary>
         public int CompareTo(TableDesc other)
         {
@@ -38,7 +37,7 @@ namespace RenlaNor
             if (dif != 0)
                 return dif;
             if (this.FieldCount != other.FieldCount)
-                return 1;
+                return this.FieldCount < other.FieldCount ? -1 : 1;
             for (int i = 0; i < FieldCount; i++)
             {
                 // Fields must hold FieldName items in matching positions; any other element

@@ -47,9 +47,9 @@ namespace RenlaNor
                 return UcPPChangeType.ItemData;
             }
             catch {}
-            // Any exception while applying is swallowed and reported as no change, so the item may
-            // have taken the new ItemData even though None is returned.
-            return UcPPChangeType.None;
+            // Any exception while applying is swallowed; the change is still reported when the
+            // item has already taken the new ItemData.
+            return m_CurrProperty != null && Item.ItemData == m_CurrProperty ? UcPPChangeType.ItemData : UcPPChangeType.None;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -316,7 +316,7 @@ namespace RenlaNor
                 }
                 else gridShownData.Margin = originalShownDataMargin.Value;
             }
-            catch {}
+            catch { internalChange = false; }
             ContentIsChanged = true;
         }
 

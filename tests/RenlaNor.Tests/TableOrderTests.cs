@@ -41,7 +41,7 @@ namespace RenlaNor.Tests
 
             Assert.Equal(0, one.CompareTo(same));
             Assert.True(one.CompareTo(other) < 0);
-            Assert.Equal(1, one.CompareTo(more));
+            Assert.Equal(-1, one.CompareTo(more));
             Assert.Equal(1, more.CompareTo(one));
             Assert.True(one.CompareTo(new TableDesc(new TableName(TableType.View, "A"), null)) < 0);
         }
