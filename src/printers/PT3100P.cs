@@ -46,24 +46,24 @@ namespace printers
 
             var writableBitmap = new WriteableBitmap(bbmp);
             int bytesPerPixel = (bbmp.Format.BitsPerPixel + 7) / 8;
-            int surroundingsStride = imageWidth * bytesPerPixel;
-            byte[] surroundingsColors = new byte[imageHeight * surroundingsStride];
+            int stride = imageWidth * bytesPerPixel;
+            byte[] pixels = new byte[imageHeight * stride];
             // Always one band more than height / 8. For 128 rows that gives 17 bands, and the last
             // stays empty.
             byte[,] printData = new byte[imageHeight / 8 + 1, imageWidth];
 
-            writableBitmap.CopyPixels(surroundingsColors, surroundingsStride, 0);
+            writableBitmap.CopyPixels(pixels, stride, 0);
 
             // Steps through the pixels bytesPerPixel bytes at a time and tests only the first byte
             // of each against 150.
-            for (int i = 0; i < surroundingsColors.Length / bytesPerPixel; i++)    // 黑白化并灰度化
+            for (int i = 0; i < pixels.Length / bytesPerPixel; i++)    // 黑白化并灰度化
             {
                 byte BW = 0;
                 byte val = 0;
-                BW = (byte)((surroundingsColors[i * bytesPerPixel] > 150) ? 0xff : 0x00);
+                BW = (byte)((pixels[i * bytesPerPixel] > 150) ? 0xff : 0x00);
                 val = (byte)((BW == 0xff) ? 0 : 1);
                 for (int c = 0; c < Math.Min(bytesPerPixel, 3); c++)
-                    surroundingsColors[i * bytesPerPixel + c] = BW;
+                    pixels[i * bytesPerPixel + c] = BW;
 
                 UInt16 x = (UInt16)(i % imageWidth);
                 UInt16 y = (UInt16)(i / imageWidth);
@@ -80,16 +80,15 @@ namespace printers
 
         public static void Print(
             string port, byte quantity,  BitmapSource bmp,
-            byte margin, byte depth, byte autoCut, byte mirrowEn
+            byte margin, byte depth, byte autoCut, byte mirrorEn
             )
         {
-            byte[,] pd = ImageToPrintArray(bmp);
-            string s = port;
+            byte[,] printData = ImageToPrintArray(bmp);
             // Port names of three characters or fewer are ignored. The rest is parsed as the COM
             // number.
-            if (s.Length > 3)
+            if (port.Length > 3)
             {
-                byte port_number = Byte.Parse(s.Substring(3));
+                byte port_number = Byte.Parse(port.Substring(3));
                 CmdProcess serial = new CmdProcess();
                 try
                 {
@@ -97,9 +96,9 @@ namespace printers
                     // settings, then start with the column count as the length.
                     serial.Open(port_number);
                     serial.CleanPrintBuffer();
-                    serial.PrintBufferWrite(pd);
-                    serial.SetPrintConfig(margin, depth, autoCut, mirrowEn);
-                    serial.StartPrint((ushort)pd.GetLength(1), quantity);
+                    serial.PrintBufferWrite(printData);
+                    serial.SetPrintConfig(margin, depth, autoCut, mirrorEn);
+                    serial.StartPrint((ushort)printData.GetLength(1), quantity);
                     serial.Close();
                 }
                 catch
@@ -163,7 +162,7 @@ namespace printers
                         {
                             cp.CleanPrintBuffer();
                             cp.PrintBufferWrite(pb.PrintData);
-                            cp.SetPrintConfig(printConfig.margin, printConfig.depth, printConfig.autoCut, printConfig.mirrowEn);
+                            cp.SetPrintConfig(printConfig.margin, printConfig.depth, printConfig.autoCut, printConfig.mirrorEn);
                             cp.StartPrint((ushort)pb.PrintData.GetLength(1), pb.Quantity);
                             // The pause scales with label width: 700 columns give 700 * 1500 / 70
                             // = 15000 ms before the next job is taken.
@@ -219,7 +218,7 @@ namespace printers
             public byte margin = 10;
             public byte depth = 0;
             public byte autoCut = 1;
-            public byte mirrowEn = 0;
+            public byte mirrorEn = 0;
         }
 
         public class PrintBuffer
@@ -236,7 +235,7 @@ namespace printers
         public class CmdStruct
         {
             public byte SequenceNo;
-            public byte CommamdID;
+            public byte CommandID;
             public byte Status;
             public byte[] Data;
 
@@ -255,7 +254,7 @@ namespace printers
                 if (data.Length >= 4)
                 {
                     SequenceNo = data[0];
-                    CommamdID = data[1];
+                    CommandID = data[1];
                     Status = data[2];
                     Data = new byte[data.Length - 3];
                     Array.Copy(data, 3, Data, 0, Data.Length);
@@ -270,7 +269,7 @@ namespace printers
             {
                 byte[] arr = new byte[Data.Length + 3];
                 arr[0] = SequenceNo;
-                arr[1] = CommamdID;
+                arr[1] = CommandID;
                 arr[2] = Status;
                 Array.Copy(Data, 0, arr, 3, Data.Length);
                 return arr;
@@ -327,7 +326,7 @@ namespace printers
                 {
                     sum += b;
                 }
-                return (byte)sum;
+                return sum;
             }
             public static byte CalcCheckSum(byte[] arr)
             {
@@ -336,7 +335,7 @@ namespace printers
                 {
                     sum += b;
                 }
-                return (byte)sum;
+                return sum;
             }
             public int Count
             {
@@ -478,7 +477,7 @@ namespace printers
                     }
                     deviceInfo.ModelNo = modelNo;
 
-                    bResult = GetFirmwareVersiion(ref version); // 查询PT3-100P固件版本
+                    bResult = GetFirmwareVersion(ref version); // 查询PT3-100P固件版本
                     if(bResult)
                     {
                         deviceInfo.Version = version;
@@ -512,8 +511,7 @@ namespace printers
 
             public bool Open(string port)
             {
-                string portName = port;
-                _serial = new SerialPort(portName, 115200, Parity.None, 8, StopBits.One);
+                _serial = new SerialPort(port, 115200, Parity.None, 8, StopBits.One);
                 _serial.Open();
                 if (_serial.IsOpen)
                 {
@@ -585,10 +583,9 @@ namespace printers
             }
 
 
-            public bool PrintBufferWrite(byte[,] datas)
+            public bool PrintBufferWrite(byte[,] datasToPrint)
             {
                 bool bResult = false;
-                byte[,] datasToPrint = datas;
                 UInt16 imageWidth = (UInt16)datasToPrint.GetLength(1);
                 int x = 0;
                 int y = 0;
@@ -627,10 +624,9 @@ namespace printers
 
             public bool PrintBufferWrite(UInt16 x, UInt16 y, byte[] data)
             {
-                bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x22;
+                cmd.CommandID = 0x22;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 // Payload layout: x, y and data length, each as two bytes low byte first, then the
@@ -643,56 +639,49 @@ namespace printers
                 cmd.Data[4] = (byte)data.Length;
                 cmd.Data[5] = (byte)(data.Length >> 8);
                 Array.Copy(data, 0, cmd.Data, 6, data.Length);
-                bResult = SendAndResponse(cmd, ref rsp, 2000);
-                return bResult;
+                return SendAndResponse(cmd, ref rsp, 2000);
             }
 
             public bool StartPrint(ushort length, byte quantity)
             {
-                bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x2F;
+                cmd.CommandID = 0x2F;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[4];
                 cmd.Data[0] = 0;
-                cmd.Data[1] = (byte)quantity;
+                cmd.Data[1] = quantity;
                 cmd.Data[2] = (byte)length;
                 cmd.Data[3] = (byte)(length >> 8);
-                bResult = SendAndResponse(cmd, ref rsp, 2000);
-                return bResult;
+                return SendAndResponse(cmd, ref rsp, 2000);
             }
 
-            public bool SetPrintConfig(byte margin, byte depth, byte autoCut, byte mirrowEn)
+            public bool SetPrintConfig(byte margin, byte depth, byte autoCut, byte mirrorEn)
             {
-                bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x61;
+                cmd.CommandID = 0x61;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[4];
                 cmd.Data[0] = margin;
                 cmd.Data[1] = depth;
                 cmd.Data[2] = autoCut;
-                cmd.Data[3] = mirrowEn;
-                bResult = SendAndResponse(cmd, ref rsp, 2000);
-                return bResult;
+                cmd.Data[3] = mirrorEn;
+                return SendAndResponse(cmd, ref rsp, 2000);
             }
 
             public bool CleanPrintBuffer()
             {
-                bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x21;
+                cmd.CommandID = 0x21;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
                 cmd.Data[0] = 0;
-                bResult = SendAndResponse(cmd, ref rsp, 2000);
-                return bResult;
+                return SendAndResponse(cmd, ref rsp, 2000);
             }
 
             /// <summary>
@@ -721,7 +710,7 @@ namespace printers
                 bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x52;
+                cmd.CommandID = 0x52;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
@@ -739,7 +728,7 @@ namespace printers
                 bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x12;
+                cmd.CommandID = 0x12;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
@@ -748,7 +737,7 @@ namespace printers
                 if (bResult)
                 {
                     // A device counts as connected only if the first reply data byte is 0x42.
-                    return rsp.Data[0] == 0x42 ? true : false;
+                    return rsp.Data[0] == 0x42;
                 }
                 return false;
             }
@@ -758,7 +747,7 @@ namespace printers
                 bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x80;
+                cmd.CommandID = 0x80;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
@@ -777,12 +766,12 @@ namespace printers
                 }
                 return bResult;
             }
-            public bool GetFirmwareVersiion(ref uint version)
+            public bool GetFirmwareVersion(ref uint version)
             {
                 bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x81;
+                cmd.CommandID = 0x81;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
@@ -812,7 +801,7 @@ namespace printers
                 bool bResult = false;
                 CmdStruct cmd = new CmdStruct();
                 CmdStruct rsp = new CmdStruct();
-                cmd.CommamdID = 0x51;
+                cmd.CommandID = 0x51;
                 cmd.SequenceNo = _sequenceNo++;
                 cmd.Status = 0;
                 cmd.Data = new byte[1];
@@ -820,7 +809,7 @@ namespace printers
                 bResult = SendAndResponse(cmd, ref rsp, 500);
                 // Gives None (5) when there is no reply. Otherwise the device byte is cast
                 // unchecked, so values above 5 give an unnamed enum value.
-                return (TapeSizeEnum)(bResult ? (rsp.Data[0]) : 5);
+                return bResult ? (TapeSizeEnum)rsp.Data[0] : TapeSizeEnum.None;
             }
 
 

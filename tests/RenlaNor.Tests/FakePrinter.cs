@@ -49,7 +49,7 @@ namespace RenlaNor.Tests
         /// <summary>A well-formed reply to cmd with the given data.</summary>
         public static byte[] Answer(PT3100P.CmdStruct cmd, params byte[] data)
         {
-            return new PT3100P.CmdStruct { SequenceNo = cmd.SequenceNo, CommamdID = cmd.CommamdID, Data = data }.ToPackageArray();
+            return new PT3100P.CmdStruct { SequenceNo = cmd.SequenceNo, CommandID = cmd.CommandID, Data = data }.ToPackageArray();
         }
 
         private void Run()

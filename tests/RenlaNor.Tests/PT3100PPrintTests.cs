@@ -52,7 +52,7 @@ namespace RenlaNor.Tests
                     for (int v = 0; v < 9; v++, n++)
                     {
                         var cmd = sent[n];
-                        Assert.Equal(0x22, cmd.CommamdID);
+                        Assert.Equal(0x22, cmd.CommandID);
                         Assert.Equal((byte)(sent[0].SequenceNo + n), cmd.SequenceNo);
                         // 9 bands are 72 rows: (128 - 72) / 2 = 28, rounded down to 24.
                         int y = 24 + v * 8;
@@ -94,16 +94,16 @@ namespace RenlaNor.Tests
                 PT3100P.PrintQueue.Enqueue(new PT3100P.PrintBuffer(new byte[9, 10], 3));
                 PT3100P.StartPrint();
 
-                Assert.Equal(0x52, Next(printer).CommamdID);     // printer status, 0 = ready
+                Assert.Equal(0x52, Next(printer).CommandID);     // printer status, 0 = ready
                 var clean = Next(printer);
-                Assert.Equal(new byte[] { 0x21, 0 }, new[] { clean.CommamdID, clean.Data[0] });
+                Assert.Equal(new byte[] { 0x21, 0 }, new[] { clean.CommandID, clean.Data[0] });
                 for (int v = 0; v < 9; v++)
-                    Assert.Equal(0x22, Next(printer).CommamdID);
+                    Assert.Equal(0x22, Next(printer).CommandID);
                 var config = Next(printer);
-                Assert.Equal(0x61, config.CommamdID);
+                Assert.Equal(0x61, config.CommandID);
                 Assert.Equal(new byte[] { 10, 0, 1, 0 }, config.Data);  // margin, depth, auto cut, mirror
                 var start = Next(printer);
-                Assert.Equal(0x2F, start.CommamdID);
+                Assert.Equal(0x2F, start.CommandID);
                 Assert.Equal(new byte[] { 0, 3, 10, 0 }, start.Data);   // quantity 3, length 10 columns
 
                 for (int i = 0; i < 100 && PT3100P.IsBusy; i++) Thread.Sleep(50);
