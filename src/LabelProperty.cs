@@ -64,23 +64,23 @@ namespace RenlaNor
         /// <summary>标签打印质量。值越大质量越好。255表示默认值</summary>
         public static readonly DependencyProperty PrintQualityProperty =
             DependencyProperty.Register("PrintQuality", typeof(int), typeof(LabelProperty),
-            new UIPropertyMetadata(255));
+            new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
         [Description("标签打印质量。")]
-        public int PrintQuality { get { return (int)GetValue(PrintQualityProperty); } set { if (value == 255) ClearValue(PrintQualityProperty); else SetValue(PrintQualityProperty, value); } }
+        public int PrintQuality { get { return (int)GetValue(PrintQualityProperty); } set { if (value == PrinterSetting.SameAsPrinter) ClearValue(PrintQualityProperty); else SetValue(PrintQualityProperty, value); } }
 
         /// <summary>标签打印浓度调整。-10~10, 值越大越浓, 255表示默认值</summary>
         public static readonly DependencyProperty DarknessAdjustProperty =
             DependencyProperty.Register("DarknessAdjust", typeof(int), typeof(LabelProperty),
-            new UIPropertyMetadata(255));
+            new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
         [Description("标签打印浓度。")]
-        public int DarknessAdjust { get { return (int)GetValue(DarknessAdjustProperty); } set { if (value == 255) ClearValue(DarknessAdjustProperty); else SetValue(DarknessAdjustProperty, value); } }
+        public int DarknessAdjust { get { return (int)GetValue(DarknessAdjustProperty); } set { if (value == PrinterSetting.SameAsPrinter) ClearValue(DarknessAdjustProperty); else SetValue(DarknessAdjustProperty, value); } }
 
         /// <summary>标签打印速度调整。-2~2, 值越大越快, 255表示默认值</summary>
         public static readonly DependencyProperty SpeedAdjustProperty =
             DependencyProperty.Register("SpeedAdjust", typeof(int), typeof(LabelProperty),
-            new UIPropertyMetadata(255));
+            new UIPropertyMetadata(PrinterSetting.SameAsPrinter));
         [Description("标签打印速度。")]
-        public int SpeedAdjust { get { return (int)GetValue(SpeedAdjustProperty); } set { if (value == 255) ClearValue(SpeedAdjustProperty); else SetValue(SpeedAdjustProperty, value); } }
+        public int SpeedAdjust { get { return (int)GetValue(SpeedAdjustProperty); } set { if (value == PrinterSetting.SameAsPrinter) ClearValue(SpeedAdjustProperty); else SetValue(SpeedAdjustProperty, value); } }
 
         /// <summary>标签间隔类型</summary>
         public static readonly DependencyProperty GapTypeProperty =

@@ -74,17 +74,17 @@ namespace RenlaNor
 				cboPrintDirection.SelectedIndex = (Int32)labelProperty.PrintDirection;
 			// The value 0xff means "Default" and maps to index 0; other stored values are shifted
 			// up by one, and values out of range leave the combo as it is.
-			if(labelProperty.PrintQuality == 0xff)
+			if(labelProperty.PrintQuality == PrinterSetting.SameAsPrinter)
 				cboPrintQuality.SelectedIndex = 0;
-			else if(labelProperty.PrintQuality <= 2)
+			else if(labelProperty.PrintQuality <= PrinterSetting.MaxPrintQuality)
 				cboPrintQuality.SelectedIndex = labelProperty.PrintQuality + 1;
-			if(labelProperty.DarknessAdjust == 0xff)
+			if(labelProperty.DarknessAdjust == PrinterSetting.SameAsPrinter)
 				cboPrintDarkness.SelectedIndex = 0;
-			else if(labelProperty.DarknessAdjust <= 19)
+			else if(labelProperty.DarknessAdjust <= PrinterSetting.MaxPrintDarkness)
 				cboPrintDarkness.SelectedIndex = labelProperty.DarknessAdjust + 1;
-			if(labelProperty.SpeedAdjust == 0xff)
+			if(labelProperty.SpeedAdjust == PrinterSetting.SameAsPrinter)
 				cboPrintSpeed.SelectedIndex = 0;
-			else if(labelProperty.SpeedAdjust <= 4)
+			else if(labelProperty.SpeedAdjust <= PrinterSetting.MaxPrintSpeed)
 				cboPrintSpeed.SelectedIndex = labelProperty.SpeedAdjust + 1;
 			switch(labelProperty.GapType)
 			{
@@ -429,11 +429,11 @@ namespace RenlaNor
 				labelProperty.LabelHeight = txtLabelHeight.GetLength();
 				labelProperty.PrintDirection = (PrintDirection)(cboPrintDirection.SelectedIndex);
 				labelProperty.PrintQuality =
-					(cboPrintQuality.SelectedIndex == 0) ? 0xff : cboPrintQuality.SelectedIndex - 1;
+					(cboPrintQuality.SelectedIndex == 0) ? PrinterSetting.SameAsPrinter : cboPrintQuality.SelectedIndex - 1;
 				labelProperty.DarknessAdjust =
-					(cboPrintDarkness.SelectedIndex == 0) ? 0xff : cboPrintDarkness.SelectedIndex - 1;
+					(cboPrintDarkness.SelectedIndex == 0) ? PrinterSetting.SameAsPrinter : cboPrintDarkness.SelectedIndex - 1;
 				labelProperty.SpeedAdjust =
-					(cboPrintSpeed.SelectedIndex == 0) ? 0xff : cboPrintSpeed.SelectedIndex - 1;
+					(cboPrintSpeed.SelectedIndex == 0) ? PrinterSetting.SameAsPrinter : cboPrintSpeed.SelectedIndex - 1;
 				switch(cboGapType.SelectedIndex)
 				{
 				case 0:
@@ -524,13 +524,13 @@ namespace RenlaNor
 							cboPrintDirection.SelectedIndex = 0;
 							break;
 						}
-						if(info.thickAdjust == 0xff)
+						if(info.thickAdjust == PrinterSetting.SameAsPrinter)
 							cboPrintDarkness.SelectedIndex = 0;
-						else if(info.thickAdjust >= 0 && info.thickAdjust <= 19)
+						else if(info.thickAdjust >= 0 && info.thickAdjust <= PrinterSetting.MaxPrintDarkness)
 							cboPrintDarkness.SelectedIndex = info.thickAdjust + 1;
-						if(info.speedAdjust == 0xff)
+						if(info.speedAdjust == PrinterSetting.SameAsPrinter)
 							cboPrintSpeed.SelectedIndex = 0;
-						else if(info.speedAdjust >= 0 && info.speedAdjust <= 4)
+						else if(info.speedAdjust >= 0 && info.speedAdjust <= PrinterSetting.MaxPrintSpeed)
 							cboPrintSpeed.SelectedIndex = info.speedAdjust + 1;
 						// Only one bit of 0xE1 may be set for a match; any other mix falls back to
 						// "Gap".

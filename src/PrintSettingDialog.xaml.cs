@@ -46,15 +46,15 @@ namespace RenlaNor
                 // The value 255 means "-" at index 0. The values 0 to 2 sit one index higher, so
                 // quality 1 selects index 2. Any other value keeps the XAML default. Darkness (0
                 // to 19) and speed (0 to 4) follow the same rule.
-                if (JobSetting.PrinterSetting.PrintQuality.Value == 255) cboPrintQuality.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintQuality.Value <= 2) cboPrintQuality.SelectedIndex = JobSetting.PrinterSetting.PrintQuality.Value + 1;
+                if (JobSetting.PrinterSetting.PrintQuality.Value == PrinterSetting.SameAsPrinter) cboPrintQuality.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintQuality.Value <= PrinterSetting.MaxPrintQuality) cboPrintQuality.SelectedIndex = JobSetting.PrinterSetting.PrintQuality.Value + 1;
             }
             if (JobSetting.PrinterSetting.PrintDarkness.HasValue)
             {
-                if (JobSetting.PrinterSetting.PrintDarkness.Value == 255) cboPrintDarkness.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintDarkness.Value <= 19) cboPrintDarkness.SelectedIndex = JobSetting.PrinterSetting.PrintDarkness.Value + 1;
+                if (JobSetting.PrinterSetting.PrintDarkness.Value == PrinterSetting.SameAsPrinter) cboPrintDarkness.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintDarkness.Value <= PrinterSetting.MaxPrintDarkness) cboPrintDarkness.SelectedIndex = JobSetting.PrinterSetting.PrintDarkness.Value + 1;
             }
             if (JobSetting.PrinterSetting.PrintSpeed.HasValue)
             {
-                if (JobSetting.PrinterSetting.PrintSpeed.Value == 255) cboPrintSpeed.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintSpeed.Value <= 4) cboPrintSpeed.SelectedIndex = JobSetting.PrinterSetting.PrintSpeed.Value + 1;
+                if (JobSetting.PrinterSetting.PrintSpeed.Value == PrinterSetting.SameAsPrinter) cboPrintSpeed.SelectedIndex = 0; else if (JobSetting.PrinterSetting.PrintSpeed.Value <= PrinterSetting.MaxPrintSpeed) cboPrintSpeed.SelectedIndex = JobSetting.PrinterSetting.PrintSpeed.Value + 1;
             }
 
             // 设置页△页数量
@@ -127,9 +127,9 @@ namespace RenlaNor
                     JobSetting.PrinterSetting.PrinterName = ps.PrinterName;
 
                     // This reverses the load mapping: index 0 stores 255, and index n stores n-1.
-                    JobSetting.PrinterSetting.PrintQuality = cboPrintQuality.SelectedIndex == 0 ? 255 : (int?)(cboPrintQuality.SelectedIndex - 1);
-                    JobSetting.PrinterSetting.PrintDarkness = cboPrintDarkness.SelectedIndex == 0 ? 255 : (int?)(cboPrintDarkness.SelectedIndex - 1);
-                    JobSetting.PrinterSetting.PrintSpeed = cboPrintSpeed.SelectedIndex == 0 ? 255 : (int?)(cboPrintSpeed.SelectedIndex - 1);
+                    JobSetting.PrinterSetting.PrintQuality = cboPrintQuality.SelectedIndex == 0 ? PrinterSetting.SameAsPrinter : cboPrintQuality.SelectedIndex - 1;
+                    JobSetting.PrinterSetting.PrintDarkness = cboPrintDarkness.SelectedIndex == 0 ? PrinterSetting.SameAsPrinter : cboPrintDarkness.SelectedIndex - 1;
+                    JobSetting.PrinterSetting.PrintSpeed = cboPrintSpeed.SelectedIndex == 0 ? PrinterSetting.SameAsPrinter : cboPrintSpeed.SelectedIndex - 1;
 
                     JobSetting.JobPages = numericPages.Value;
                     JobSetting.JobCopies = numericCopies.Value;
