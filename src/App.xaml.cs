@@ -31,8 +31,7 @@ namespace RenlaNor
             
             // The setting must be a culture name the system knows, or the CultureInfo constructor
             // throws.
-            string CultureName = (string)RenlaNor.Properties.Settings.Default["Language"];
-            CultureInfo ci = new CultureInfo(CultureName);
+            CultureInfo ci = new CultureInfo(RenlaNor.Properties.Settings.Default.Language);
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
 

@@ -485,7 +485,7 @@ namespace RenlaNor
             {
                 // The first call passes no buffer only to learn the required size in bufferNeeded;
                 // if that stays 0 the empty structure is returned.
-                int errCode = (int)GetPrinterDriver(hPrinter, null, 6, pDrvInfo, 0, ref bufferNeeded);
+                GetPrinterDriver(hPrinter, null, 6, pDrvInfo, 0, ref bufferNeeded);
                 if (bufferNeeded > 0)
                 {
                     // Ten spare bytes are added beyond the reported size. The strings are copied

@@ -36,11 +36,11 @@ namespace RenlaNor
 
 		public static readonly DependencyProperty DataTotalRowsProperty
 			= DependencyProperty.Register("DataTotalRows", typeof(int), typeof(DataManager),
-				new UIPropertyMetadata((int)0));
+				new UIPropertyMetadata(0));
 
 		public static readonly DependencyProperty CurrentRowProperty
 			= DependencyProperty.Register("CurrentRow", typeof(int), typeof(DataManager),
-				new UIPropertyMetadata((int)0, OnCurrentRowChanged));
+				new UIPropertyMetadata(0, OnCurrentRowChanged));
 
 		public static readonly DependencyProperty CurrentValuesProperty
 			= DependencyProperty.Register("CurrentValues", typeof(ArrayList), typeof(DataManager),
@@ -60,7 +60,7 @@ namespace RenlaNor
 			get { return (ExternalDataType)GetValue(ExternalDataTypeProperty); }
 			set
 			{
-				if (value != 0)
+				if (value != ExternalDataType.None)
 					SetValue(ExternalDataTypeProperty, value);
 				else
 					ClearValue(ExternalDataTypeProperty);
@@ -670,7 +670,7 @@ namespace RenlaNor
 										foreach (DataRow row in tables.Rows)
 										{
 											// System tables are skipped only for Access sources.
-											if (tableTypeColumn >= 0 && isAccess != false
+											if (tableTypeColumn >= 0 && isAccess
 												&& string.Compare(row[tableTypeColumn].ToString(), "SYSTEM TABLE", true) == 0) continue;
 
 											dataTables.Add(new TableName(TableType.Table, row["TABLE_NAME"].ToString()));

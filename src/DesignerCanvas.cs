@@ -146,7 +146,6 @@ namespace RenlaNor
 				if (item.Content is IFontSize2)
 				{
 					IFontSize2 content = item.Content as IFontSize2;
-					object c = item.Content;
 					Size? newSize = null;
 					// The content may set newSize to ask for the item to be resized to fit the new
 					// font.
@@ -181,7 +180,7 @@ namespace RenlaNor
 			}
 			// Reason values of 10 and above move focus back to the canvas after the change; lower
 			// values leave focus in the combo box.
-			if ((int)param.Reason >= 10)
+			if (param.Reason >= CommandComboBox.ExecuteReason.DropDownClosed)
 				if (!this.IsKeyboardFocusWithin) this.Focus();//主从同步
 			CommandManager.InvalidateRequerySuggested();
 		}
@@ -708,7 +707,7 @@ namespace RenlaNor
 			// zoomRate 1.37 with fixedRate 2 yields (long)(6.85)/5 = 1.2. A fixedRate of 0 throws,
 			// and a value above 10 gives 0 and a division by zero.
 			fixedRate = 10 / fixedRate;
-			return (double)((long)(zoomRate * fixedRate)) / (double)fixedRate;
+			return (long)(zoomRate * fixedRate) / (double)fixedRate;
 		}
 
         #endregion Method

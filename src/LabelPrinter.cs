@@ -145,7 +145,7 @@ namespace RenlaNor
             }
             catch (Exception e)
             {
-                MyMessageBox.Show(owner, (string)Application.Current.Resources["CreatePrinterFailed"] + "\n" + e.Message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MyMessageBox.Show(owner, Application.Current.Resources["CreatePrinterFailed"] + "\n" + e.Message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
             // After a job with SaveInfoAfterPrint the label goes on from the record and the sequence

@@ -159,7 +159,7 @@ namespace RenlaNor
 					break;
 				case FunctionPanel.EnumFunctionItem.Language:
 					{
-						string language = (string)Properties.Settings.Default["Language"];
+						string language = Properties.Settings.Default.Language;
 						if(System.Windows.MessageBox.Show((string)System.Windows.Application.Current.Resources["LanguageChangeConfirm"], (string)System.Windows.Application.Current.Resources["LanguageChangeTitle"], MessageBoxButton.OKCancel) == MessageBoxResult.OK)
 						{
 							// Toggles between the two supported languages; any value other than
@@ -297,7 +297,6 @@ namespace RenlaNor
 					// left as it is.
 					if(!(MyDesigner.LabelDpiX > 0))
 						return;
-					Size size = MyDesigner.Viewport;
 					// A null event argument resets the rate to zero first, so the fit value below
 					// is always applied afresh.
 					if(e == null)

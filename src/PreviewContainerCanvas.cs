@@ -232,8 +232,6 @@ namespace RenlaNor
             base.OnPreviewDrop(e);
             e.Handled = true;
             SetDesignerBackground(null);
-
-            string file = GetDragFile(e);
         }
     }
 }

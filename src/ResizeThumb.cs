@@ -78,8 +78,8 @@ namespace RenlaNor
                             // by the shrink limit, and the top moves by the same amount the height
                             // loses, keeping the bottom edge fixed.
                             double deltaTop = Math.Min(e.VerticalChange, maxHeightChange);
-                            info.NewY = new double?(Canvas.GetTop(selectedItem) + deltaTop);
-                            info.NewHeight = new double?(selectedItem.ActualHeight - deltaTop);
+                            info.NewY = Canvas.GetTop(selectedItem) + deltaTop;
+                            info.NewHeight = selectedItem.ActualHeight - deltaTop;
                             break;
                         }
                         case VerticalAlignment.Bottom:
@@ -88,7 +88,7 @@ namespace RenlaNor
                             // before the cap. Example: a change of -30 with a limit of 20 gives
                             // 20, and the height loses 20.
                             double deltaBottom = Math.Min(-e.VerticalChange, maxHeightChange);
-                            info.NewHeight = new double?(selectedItem.ActualHeight - deltaBottom);
+                            info.NewHeight = selectedItem.ActualHeight - deltaBottom;
                             break;
                         }
                     }
@@ -99,14 +99,14 @@ namespace RenlaNor
                             // Same rule as the top edge: the left moves by the capped amount and
                             // the width shrinks by it, so the right edge stays put.
                             double deltaLeft = Math.Min(e.HorizontalChange, maxWidthChange);
-                            info.NewX = new double?(Canvas.GetLeft(selectedItem) + deltaLeft);
-                            info.NewWidth = new double?(selectedItem.ActualWidth - deltaLeft);
+                            info.NewX = Canvas.GetLeft(selectedItem) + deltaLeft;
+                            info.NewWidth = selectedItem.ActualWidth - deltaLeft;
                             break;
                         }
                         case HorizontalAlignment.Right:
                         {
                             double deltaRight = Math.Min(-e.HorizontalChange, maxWidthChange);
-                            info.NewWidth = new double?(selectedItem.ActualWidth - deltaRight);
+                            info.NewWidth = selectedItem.ActualWidth - deltaRight;
                             break;
                         }
                     }

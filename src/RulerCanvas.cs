@@ -277,7 +277,7 @@ namespace RenlaNor
 
                 // Pixel of that first tick: 16 + (14 - 13.23) * 3.78 = 18.9 when RulerHeight is
                 // 16.
-                double scaledPos = rulerWithOffset + ((long)logicalPos - lineBegin) * lineStep;
+                double scaledPos = rulerWithOffset + (logicalPos - lineBegin) * lineStep;
 
                 while (scaledPos < ActualWidth)
                 {
@@ -324,7 +324,7 @@ namespace RenlaNor
                 long logicalPos = (long)Math.Ceiling(lineBegin);
 
 
-                double scaledPos = rulerWithOffset + ((long)logicalPos - lineBegin) * lineStep;
+                double scaledPos = rulerWithOffset + (logicalPos - lineBegin) * lineStep;
 
                 while (scaledPos < ActualHeight)
                 {

@@ -159,7 +159,7 @@ namespace RenlaNor
                         {
                             if (CurrentClipboard != cpdat)
                             {
-                                CurrentClipboard = cpdat; ;
+                                CurrentClipboard = cpdat;
                                 sumType |= InfoChangeType.Clipboard;
                             }
                         }

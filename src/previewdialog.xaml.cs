@@ -75,8 +75,6 @@ namespace RenlaNor
                 case com.ZoomControl.EnumZoomItem.Full:
                     if (MyDesigner.LabelDpiX > 0)
                     {
-                        Size s = MyDesigner.Viewport;
-
                         // A null event argument clears the current rate before the fit rate is
                         // set.
                         if (e == null) MyDesigner.ViewZoomRate = 0;

@@ -53,13 +53,12 @@ namespace RenlaNor.Objects
 				return;
 			var helper = GetPixelAlignHelper();
 			// 目前 QRCode 规定最小矩阵宽度是 21
-			double rc = helper.PixelToWidth(MatrixWidth);
-			helper.PixelToHeight(MatrixWidth);
-			minSize = new Size(rc, rc);
+			double matrixSide = helper.PixelToWidth(MatrixWidth);
+			minSize = new Size(matrixSide, matrixSide);
 			// Prefers at least 5 pixels per module; e.g. a 21-module matrix with module size 3
 			// gives 5 × 21 units per side.
 			int module = Math.Max(5, matrixModuleSize);
-			preferSize = new Size(module * rc, module * rc);
+			preferSize = new Size(module * matrixSide, module * matrixSide);
 		}
 
 		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {

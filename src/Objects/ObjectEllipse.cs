@@ -233,7 +233,7 @@ namespace RenlaNor.Objects
                     drawingContext.DrawEllipse(brush, pen, rect.Center(), cRadius, cRadius);
                     break;
                 case ObjectRectType.Ellipse:
-                    drawingContext.DrawEllipse(brush, pen, rect.Center(), (double)rect.Width / 2, (double)rect.Height / 2);
+                    drawingContext.DrawEllipse(brush, pen, rect.Center(), rect.Width / 2, rect.Height / 2);
                     break;
                 // Rectangle and any unrecognised value are drawn as a plain rectangle.
                 default:

@@ -80,7 +80,7 @@ namespace Dz.PDF417Net.Encoding.Windows.WPF
 			{
 				{ EncodeHintType.MARGIN, 0 },
 				{ EncodeHintType.PDF417_ASPECT_RATIO, PDF417AspectRatio.A1 },	// one matrix line a row
-				{ EncodeHintType.ERROR_CORRECTION, (PDF417ErrorCorrectionLevel)(int)ErrorCorrectLevel },
+				{ EncodeHintType.ERROR_CORRECTION, (PDF417ErrorCorrectionLevel)ErrorCorrectLevel },
 				{ EncodeHintType.PDF417_COMPACTION, CodeEncodeMode == CodeEncodingMode.Text ? Compaction.TEXT
 					: CodeEncodeMode == CodeEncodingMode.Byte ? Compaction.BYTE
 					: CodeEncodeMode == CodeEncodingMode.Numeric ? Compaction.NUMERIC : Compaction.AUTO }
