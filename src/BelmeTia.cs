@@ -364,11 +364,11 @@ namespace RenlaNor
 
         public static bool GetPrinterData(IntPtr hPrinter, string pValueName, ref int pData)
         {
-            UInt32 uInt = 0;
-            if (!GetPrinterData(hPrinter, pValueName, ref uInt))
+            UInt32 value = 0;
+            if (!GetPrinterData(hPrinter, pValueName, ref value))
                 return false;
 
-            pData = (int)uInt;
+            pData = (int)value;
             return true;
         }
 
@@ -631,7 +631,7 @@ namespace RenlaNor
         }
 
         private static PT3100P.DeviceInfo[] _PT3100PDevices;
-        private static string[] _PT3100PrintName;
+        private static string[] _PT3100PPrinterNames;
 
         /// <summary>
         /// Looks for PT3100P printers on the serial ports and names each "PT3100P " and its port,
@@ -640,8 +640,8 @@ namespace RenlaNor
         public static string[] FindPT3100PPrinters()
         {
             _PT3100PDevices = PT3100P.GetDeviceList();
-            _PT3100PrintName = _PT3100PDevices.Select(device => "PT3100P " + device.Port).ToArray();
-            return _PT3100PrintName;
+            _PT3100PPrinterNames = _PT3100PDevices.Select(device => "PT3100P " + device.Port).ToArray();
+            return _PT3100PPrinterNames;
         }
 
         /// <summary>
@@ -651,12 +651,12 @@ namespace RenlaNor
         /// </summary>
         public static PT3100P.DeviceInfo GetPT3100PPrintInfo(string printName)
         {
-            if (_PT3100PrintName == null || _PT3100PDevices == null)
+            if (_PT3100PPrinterNames == null || _PT3100PDevices == null)
                 return null;
 
-            for (int i = 0; i < _PT3100PrintName.Length; i++)
+            for (int i = 0; i < _PT3100PPrinterNames.Length; i++)
             {
-                if (_PT3100PrintName[i].Equals(printName))
+                if (_PT3100PPrinterNames[i].Equals(printName))
                 {
                     return _PT3100PDevices[i];
                 }
@@ -684,38 +684,38 @@ namespace RenlaNor
             // Printers are ranked: 8 for names containing BrimeVio, 5 for names containing
             // Beldator, 4 for other printers whose driver reports one of the vendors, and 1 for
             // the rest.
-            string[] allIP = InstalledPrinters.Concat(FindPT3100PPrinters()).ToArray();
-            Array.Copy(InstalledPrinters, 0, allIP, 0, InstalledPrinters.Length);
+            string[] allPrinters = InstalledPrinters.Concat(FindPT3100PPrinters()).ToArray();
+            Array.Copy(InstalledPrinters, 0, allPrinters, 0, InstalledPrinters.Length);
 
-            if (allIP != null && allIP.Count() > 0)
+            if (allPrinters != null && allPrinters.Count() > 0)
             {
-                byte[] flags = new byte[allIP.Count()];
+                byte[] ranks = new byte[allPrinters.Count()];
 
-                for (int i = 0; i < flags.Count(); ++i)
+                for (int i = 0; i < ranks.Count(); ++i)
                 {
-                    flags[i] = allIP[i].IndexOf("BrimeVio", StringComparison.OrdinalIgnoreCase) >= 0 ? (byte)8 :
-                               (allIP[i].IndexOf("Beldator", StringComparison.OrdinalIgnoreCase) >= 0 || allIP[i].IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0) ? (byte)5 : (byte)1;
+                    ranks[i] = allPrinters[i].IndexOf("BrimeVio", StringComparison.OrdinalIgnoreCase) >= 0 ? (byte)8 :
+                               (allPrinters[i].IndexOf("Beldator", StringComparison.OrdinalIgnoreCase) >= 0 || allPrinters[i].IndexOf("BeldatorTech", StringComparison.OrdinalIgnoreCase) >= 0) ? (byte)5 : (byte)1;
 
                     // Only printers not already ranked by name have their driver checked, since
                     // this opens a handle for each printer.
-                    if (flags[i] == 1 && IsPrtDataPrinter(allIP[i]))
-                        flags[i] = 4;
+                    if (ranks[i] == 1 && IsPrtDataPrinter(allPrinters[i]))
+                        ranks[i] = 4;
                 }
 
                 // Walking ranks from high to low lists vendor printers first, and the alphabetical
                 // order from InstalledPrinters is kept within each rank.
-                for (byte flag = 9; flag >= 1; --flag)
+                for (byte rank = 9; rank >= 1; --rank)
                 {
-                    for (int i = 0; i < allIP.Count(); ++i)
+                    for (int i = 0; i < allPrinters.Count(); ++i)
                     {
-                        if (flags[i] == flag)
+                        if (ranks[i] == rank)
                         {
                             // The first printer with a rank above 1 becomes the selection; rank-1
                             // printers are only added.
-                            if (flag > 1 && this.SelectedIndex < 0)
-                                this.SelectedIndex = this.Items.Add(allIP[i]);
+                            if (rank > 1 && this.SelectedIndex < 0)
+                                this.SelectedIndex = this.Items.Add(allPrinters[i]);
                             else
-                                this.Items.Add(allIP[i]);
+                                this.Items.Add(allPrinters[i]);
                         }
                     }
                 }
@@ -724,8 +724,8 @@ namespace RenlaNor
                 // it is not in the list the first entry is used.
                 if (this.SelectedIndex < 0 && this.Items.Count > 0)
                 {
-                    using (System.Printing.LocalPrintServer pp = new LocalPrintServer())
-                    using (PrintQueue queue = pp.DefaultPrintQueue)
+                    using (System.Printing.LocalPrintServer printServer = new LocalPrintServer())
+                    using (PrintQueue queue = printServer.DefaultPrintQueue)
                     {
                         if (queue != null)
                             SelectedPrinter = queue.Name;
@@ -741,9 +741,9 @@ namespace RenlaNor
             // Any failure, such as an unknown printer name, yields null.
             try
             {
-                using (System.Printing.LocalPrintServer pp = new LocalPrintServer())
+                using (System.Printing.LocalPrintServer printServer = new LocalPrintServer())
                 {
-                    return new PrintQueue(pp, printerName);
+                    return new PrintQueue(printServer, printerName);
                 }
             }
             catch

@@ -397,7 +397,7 @@ namespace RenlaNor
 
 				// 获取数据。
 				int dataTotalRows = DataTotalRows;
-				int startRow2 = startRow;
+				int requestedStartRow = startRow;
 				DataTable dataTable = FetchData(ExternalDataType, dataFileName, DataTableDesc.Name,
 					ref startRow, maxRows, null, null, ref dataTotalRows);
 
@@ -405,7 +405,7 @@ namespace RenlaNor
 				{
 					// 从后面提取到前面来的行会出现数据顺序错乱的问题，
 					// 将头部提取到后面的行删除。
-					for (; startRow < startRow2; startRow++) dataTable.Rows.RemoveAt(0);
+					for (; startRow < requestedStartRow; startRow++) dataTable.Rows.RemoveAt(0);
 				}
 
 				// 如果表行数发生变化，重新缓存数据。
@@ -629,13 +629,13 @@ namespace RenlaNor
 					// 表格列表。
 					if (dataTables != null)
 					{
-						bool getOleTables = true;
+						bool getSchemaTables = true;
 
 						switch (dataType)
 						{
 						case ExternalDataType.Text:
 							dataTables.Add(new TableName(TableType.Table, Path.GetFileName(connectionString)));
-							getOleTables = false;
+							getSchemaTables = false;
 							break;
 
 						case ExternalDataType.ODBC:
@@ -651,12 +651,12 @@ namespace RenlaNor
 										StringComparison.OrdinalIgnoreCase) >= 0);
 									dataTables.Add(new TableName(isView ? TableType.View : TableType.Table, row["name"].ToString()));
 								}
-								getOleTables = false;
+								getSchemaTables = false;
 							}
 							break;
 						}
 
-						if (getOleTables)
+						if (getSchemaTables)
 						{
 							try
 							{

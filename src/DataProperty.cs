@@ -67,7 +67,7 @@ namespace RenlaNor
         public string FieldName { get { return (string)GetValue(FieldNameProperty); } set { if (string.IsNullOrEmpty(value)) ClearValue(FieldNameProperty); else SetValue(FieldNameProperty, value); } }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public long SequenceStep { get { long len; if (long.TryParse(FieldName, out len)) return len; else return 1; } set { if (value == 1) FieldName = null; else FieldName = value.ToString(); } }
+        public long SequenceStep { get { long step; if (long.TryParse(FieldName, out step)) return step; else return 1; } set { if (value == 1) FieldName = null; else FieldName = value.ToString(); } }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string DateFormat { get { if (string.IsNullOrEmpty(FieldName)) return string.Empty; int i = FieldName.IndexOf('|'); if (i >= 0) return FieldName.Substring(0, i); else return FieldName; } set { FieldName = (value ?? string.Empty) + "|" + TimeFormat; } }
@@ -247,10 +247,10 @@ namespace RenlaNor
             // instead of failing the whole value.
             try
             {
-                string p;
-                p = DateFormat;
-                if (!string.IsNullOrEmpty(p))
-                    date = now.ToString(p);
+                string format;
+                format = DateFormat;
+                if (!string.IsNullOrEmpty(format))
+                    date = now.ToString(format);
             }
             catch { }
 
@@ -258,10 +258,10 @@ namespace RenlaNor
             string time = string.Empty;
             try
             {
-                string p;
-                p = TimeFormat;
-                if (!string.IsNullOrEmpty(p))
-                    time = now.ToString(p);
+                string format;
+                format = TimeFormat;
+                if (!string.IsNullOrEmpty(format))
+                    time = now.ToString(format);
             }
             catch { }
 

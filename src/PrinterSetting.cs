@@ -101,16 +101,16 @@ namespace RenlaNor
             IntPtr hPrinter = System.IntPtr.Zero;
             try
             {
-                int quality = 0;
+                int value = 0;
 
                 switch ( this.ParamType )
                 {
                 case PrinterParamType.IniFile:
-                    string set = MyLocalPrinters.GetIniPrinterIniFile(name);
-                    if ( string.IsNullOrEmpty(set) )
+                    string iniFileName = MyLocalPrinters.GetIniPrinterIniFile(name);
+                    if ( string.IsNullOrEmpty(iniFileName) )
                         return false;
 
-                    Beldator.Utilities.IniFile iniSet = new Beldator.Utilities.IniFile(set);
+                    Beldator.Utilities.IniFile iniSet = new Beldator.Utilities.IniFile(iniFileName);
 
                     // The ini file holds no quality key, so quality is always cleared here. For
                     // the other keys, a missing key gives -1 and becomes null.
@@ -136,19 +136,19 @@ namespace RenlaNor
 
                     // The && is evaluated before ?:, so a failed read and an out-of-range value
                     // both give null. 0xff is kept even though it is above every maximum.
-                    PrintQuality = GetPrinterData(hPrinter, "PrintQuality", ref quality) && 
-                                    (quality == SameAsPrinter || quality <= MaxPrintQuality) ? quality : (int?)null;
+                    PrintQuality = GetPrinterData(hPrinter, "PrintQuality", ref value) && 
+                                    (value == SameAsPrinter || value <= MaxPrintQuality) ? value : (int?)null;
 
-                    PrintDarkness = GetPrinterData(hPrinter, "PrintDarkness", ref quality) && 
-                                    (quality == SameAsPrinter || quality <= MaxPrintDarkness) ? quality : (int?)null;
+                    PrintDarkness = GetPrinterData(hPrinter, "PrintDarkness", ref value) && 
+                                    (value == SameAsPrinter || value <= MaxPrintDarkness) ? value : (int?)null;
 
-                    PrintSpeed = GetPrinterData(hPrinter, "PrintSpeed", ref quality) && 
-                                    (quality == SameAsPrinter || quality <= MaxPrintSpeed) ? quality : (int?)null;
+                    PrintSpeed = GetPrinterData(hPrinter, "PrintSpeed", ref value) && 
+                                    (value == SameAsPrinter || value <= MaxPrintSpeed) ? value : (int?)null;
 
-                    GapType = GetPrinterData(hPrinter, "GapType", ref quality) && 
-                                    (quality == SameAsPrinter || quality <= MaxGapType) ? quality : (int?)null;
+                    GapType = GetPrinterData(hPrinter, "GapType", ref value) && 
+                                    (value == SameAsPrinter || value <= MaxGapType) ? value : (int?)null;
 
-                    GapLength = GetPrinterData(hPrinter, "GapLength", ref quality) ? quality : (int?)null;
+                    GapLength = GetPrinterData(hPrinter, "GapLength", ref value) ? value : (int?)null;
                     break;
                 }
 
@@ -181,11 +181,11 @@ namespace RenlaNor
                 switch ( this.ParamType )
                 {
                 case PrinterParamType.IniFile:
-                    string set = MyLocalPrinters.GetIniPrinterIniFile(name);
-                    if ( string.IsNullOrEmpty(set) )
+                    string iniFileName = MyLocalPrinters.GetIniPrinterIniFile(name);
+                    if ( string.IsNullOrEmpty(iniFileName) )
                         return false;
 
-                    Beldator.Utilities.IniFile iniSet = new Beldator.Utilities.IniFile(set);
+                    Beldator.Utilities.IniFile iniSet = new Beldator.Utilities.IniFile(iniFileName);
                     // Null fields are skipped, so the value already in the file or driver stays as
                     // it is. Print quality is never written to the ini file.
                     if ( PrintDarkness != null )

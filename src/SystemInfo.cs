@@ -144,22 +144,22 @@ namespace RenlaNor
                 {
                     // Clipboard access can throw while another process holds the clipboard; the
                     // catch just retries on the next tick.
-                    object str = System.Windows.Clipboard.GetData(System.Windows.DataFormats.UnicodeText);
+                    object data = System.Windows.Clipboard.GetData(System.Windows.DataFormats.UnicodeText);
 
-                    if (str == null)
-                        str = System.Windows.Clipboard.GetData(System.Windows.DataFormats.Text);
+                    if (data == null)
+                        data = System.Windows.Clipboard.GetData(System.Windows.DataFormats.Text);
 
-                    if (str != null)
+                    if (data != null)
                     {
-                        string cpdat = str.ToString().Trim();
+                        string clipboardText = data.ToString().Trim();
                         // Empty text and the editor's own copied item markup are ignored, so
                         // copying a label item does not count as a clipboard change and the
                         // previous text is kept.
-                        if (!string.IsNullOrEmpty(cpdat) && !(cpdat[0] == '<' && cpdat.IndexOf("kmlms:DesignerItem") >= 0))
+                        if (!string.IsNullOrEmpty(clipboardText) && !(clipboardText[0] == '<' && clipboardText.IndexOf("kmlms:DesignerItem") >= 0))
                         {
-                            if (CurrentClipboard != cpdat)
+                            if (CurrentClipboard != clipboardText)
                             {
-                                CurrentClipboard = cpdat;
+                                CurrentClipboard = clipboardText;
                                 sumType |= InfoChangeType.Clipboard;
                             }
                         }

@@ -158,8 +158,8 @@ namespace RenlaNor
                 {
                     try
                     {
-                        string S = item.Tag as string;
-                        if (!String.IsNullOrEmpty(S)) item.DataContext = now.ToString(S);
+                        string format = item.Tag as string;
+                        if (!String.IsNullOrEmpty(format)) item.DataContext = now.ToString(format);
                     }
                     catch {}
                 }
@@ -172,8 +172,8 @@ namespace RenlaNor
                 {
                     try
                     {
-                        string S = item.Tag as string;
-                        if (!String.IsNullOrEmpty(S)) item.DataContext = now.ToString(S);
+                        string format = item.Tag as string;
+                        if (!String.IsNullOrEmpty(format)) item.DataContext = now.ToString(format);
                     }
                     catch {}
                 }
