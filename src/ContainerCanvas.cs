@@ -69,7 +69,7 @@ namespace RenlaNor
             // Handlers are added each time Loaded fires, so loading the control again adds
             // duplicate subscriptions.
             Designer.SizeChanged += new SizeChangedEventHandler(Designer_SizeChanged);
-            Designer.ZoomRateChanged += new EventHandler(Designer_ViewerChanged);
+            Designer.ZoomRateChanged += new EventHandler(Designer_ZoomRateChanged);
 
             ScrollView.ScrollChanged += new ScrollChangedEventHandler(ScrollView_ScrollChanged);
             // Syncs the ruler origin with the current scroll position before any scroll happens.
@@ -81,7 +81,7 @@ namespace RenlaNor
             UpdateChildrenPosition();
         }
 
-        void Designer_ViewerChanged(object sender, EventArgs e)
+        void Designer_ZoomRateChanged(object sender, EventArgs e)
         {
             UpdateChildrenPosition();
         }
@@ -149,12 +149,12 @@ namespace RenlaNor
             #region 新加
             // Space left for the designer inside the margins, never below 100 on either side, even
             // when the control is tiny.
-            Size tmpSize = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin * 2), Math.Max(0, ScrollView.Height - VerticalMargin * 2));
-            if (tmpSize.Width < 100)
-                tmpSize.Width = 100;
-            if (tmpSize.Height < 100)
-                tmpSize.Height = 100;
-            Designer.Viewport = tmpSize;
+            Size viewport = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin * 2), Math.Max(0, ScrollView.Height - VerticalMargin * 2));
+            if (viewport.Width < 100)
+                viewport.Width = 100;
+            if (viewport.Height < 100)
+                viewport.Height = 100;
+            Designer.Viewport = viewport;
             ScrollView.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             ScrollView.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             // Recomputes the ruler origin, since the designer's left and top may have just moved.

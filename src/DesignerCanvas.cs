@@ -141,8 +141,8 @@ namespace RenlaNor
 			try
 			{
 				// BetterPosition runs in every case, but when the content reports its own new size
-				// the item is resized from that and the position step gets false.
-				bool needPosition = true;
+				// the item is resized from that and recalcSize gets false.
+				bool recalcSize = true;
 				if (item.Content is IFontSize2)
 				{
 					IFontSize2 content = item.Content as IFontSize2;
@@ -153,13 +153,13 @@ namespace RenlaNor
 					if (newSize.HasValue)
 					{
 						UpdateItemSize_NR(item, newSize.Value.Width, newSize.Value.Height);
-						needPosition = false;
+						recalcSize = false;
 					}
 				}
 				else if (item.Content is IFontSize)
 					(item.Content as Control).FontSize = fontSize;
 				else return false;
-				BetterPosition(item, needPosition);//这句很关键
+				BetterPosition(item, recalcSize);//这句很关键
 				return true;
 			}
 			catch { return false; }

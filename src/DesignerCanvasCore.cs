@@ -301,13 +301,13 @@ namespace RenlaNor
 		}
 
 		/// <summary>
-		/// With needPosition the content works out its own size again; then the item is moved
+		/// With recalcSize the content works out its own size again; then the item is moved
 		/// back onto the label where it sticks out.
 		/// </summary>
-		public void BetterPosition(DesignerItem item, bool needPosition)
+		public void BetterPosition(DesignerItem item, bool recalcSize)
 		{
 			IOwnerCalcSize content = item.Content as IOwnerCalcSize;
-			if (needPosition && content != null)
+			if (recalcSize && content != null)
 			{
 				Size size = GetSize(item);
 				content.OwnerCalcSize(ref size);

@@ -96,9 +96,9 @@ namespace RenlaNor
         {
             get
             {
-                Control me = this.Content as Control;
-                if (me == null) return 0;
-                RotateTransform rt = me.LayoutTransform as RotateTransform;
+                Control content = this.Content as Control;
+                if (content == null) return 0;
+                RotateTransform rt = content.LayoutTransform as RotateTransform;
                 if (rt == null) return 0;
                 // Rounds the transform angle to the nearest whole degree, e.g. 89.6 becomes 90.
                 return (int)(rt.Angle + 0.5);
@@ -108,8 +108,8 @@ namespace RenlaNor
                 int old = RotateAngle;
                 if (value == old) return;
 
-                Control me = this.Content as Control;
-                if (me == null) return;
+                Control content = this.Content as Control;
+                if (content == null) return;
 
                 DesignerCanvas dc = VisualTreeHelper.GetParent(this) as DesignerCanvas;
                 if (dc != null)
@@ -128,7 +128,7 @@ namespace RenlaNor
                 // Normalises to 0..359, e.g. -90 becomes 270; this holds for inputs from -360 up;
                 // a zero angle drops the transform entirely.
                 value = (value + 360) % 360;
-                me.LayoutTransform = value == 0 ? null : new RotateTransform(value);
+                content.LayoutTransform = value == 0 ? null : new RotateTransform(value);
             }
         }
 

@@ -91,13 +91,13 @@ namespace RenlaNor
 			SaveSelectedTab();
 		}
 
-		protected void SetTabControl(TabItem item, UserControl ctrl)
+		protected void SetTabControl(TabItem tab, UserControl ctrl)
 		{
 			ctrl.HorizontalAlignment = HorizontalAlignment.Stretch;
 			ctrl.VerticalAlignment = VerticalAlignment.Stretch;
 			ctrl.Visibility = Visibility.Collapsed;
 			FocusManager.SetIsFocusScope(ctrl, true);
-			item.Tag = ctrl;
+			tab.Tag = ctrl;
 			gridContainer.Children.Add(ctrl);
 		}
 

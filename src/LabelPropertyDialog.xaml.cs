@@ -134,21 +134,21 @@ namespace RenlaNor
 		protected void BuildLabelList(string selectedType)
 		{
 			cboLabelType.Items.Clear();
-			Papers lableLibrary = PapersInfo.PaperLibrary;
-			if(lableLibrary != null)
+			Papers labelLibrary = PapersInfo.PaperLibrary;
+			if(labelLibrary != null)
 			{
-				Group rootGroup = lableLibrary.ShownRoot;
+				Group rootGroup = labelLibrary.ShownRoot;
 				if(rootGroup != null)
 					BuildLabelList(rootGroup, 0);
 			}
 			cboLabelType.Items.Add(labelUserDefined);
-			if(!String.IsNullOrEmpty(selectedType) && lableLibrary != null)
+			if(!String.IsNullOrEmpty(selectedType) && labelLibrary != null)
 			{
-				Item item = lableLibrary.PathFindItem(selectedType);
+				Item item = labelLibrary.PathFindItem(selectedType);
 				if(item == null)
 				{
 					string name = Group.GetPathName(selectedType);
-					item = lableLibrary.FindItem(name);
+					item = labelLibrary.FindItem(name);
 				}
 				cboLabelType.SelectObject(item);
 			}
@@ -288,10 +288,8 @@ namespace RenlaNor
 				return;
 			Double canvasWidth = canvasPreview.ActualWidth;
 			Double canvasHeight = canvasPreview.ActualHeight;
-			// The margin names are swapped here, but both are 10, so the free area is the canvas
-			// less 10 on every side.
-			Double labelWidth = canvasWidth - VerticalMargin * 2;
-			Double labelHeight = canvasHeight - HorizontalMargin * 2;
+			Double labelWidth = canvasWidth - HorizontalMargin * 2;
+			Double labelHeight = canvasHeight - VerticalMargin * 2;
 			Double tagWidth = txtLabelWidth.GetLength();
 			Double tagHeight = txtLabelHeight.GetLength();
 			// For quarter turns the preview area uses the label's height as its width and its
@@ -559,11 +557,11 @@ namespace RenlaNor
 							TempFile tempFile = new TempFile();
 							if(EepromFile.LoadPaperImage(itemFileName, tempFile.Name))
 							{
-								string newName = tempFile.Name;
+								string oldName = tempFile.Name;
 								// The temp file is renamed to carry the image extension so the
 								// image loader can tell its format.
 								tempFile.Name = tempFile.Name + "." + info.imageFileExt;
-								FileName.MoveFile(newName, tempFile.Name);
+								FileName.MoveFile(oldName, tempFile.Name);
 								labelDefinedImageFile = tempFile;
 							}
 							else
@@ -589,13 +587,13 @@ namespace RenlaNor
 			cboLabelType.Focus();	// 强制 ComboBox 获得焦点，防止点在图片上后光标乱跳
 			// The current type is read before syncing so it can be selected again in the rebuilt
 			// list.
-			string syncedType = GetSelectedLabelType();
+			string selectedType = GetSelectedLabelType();
 			if(PapersInfo.SyncLocal(true))
 			{
 				// Rebuilding the list fires selection changes; this flag keeps them from reloading
 				// paper data or marking the dialog changed.
 				internalChange = true;
-				BuildLabelList(syncedType);
+				BuildLabelList(selectedType);
 				internalChange = false;
 				previewChanged = 0x1;
 				preview_SelectionChanged(sender, null);

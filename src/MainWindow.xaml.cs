@@ -189,25 +189,25 @@ namespace RenlaNor
 						}
 						else
 						{
-							var astextstring = MyDesigner.ItemsToXamlContent(MyDesigner.GetZOrderSelectedItems());
+							var xamlContent = MyDesigner.ItemsToXamlContent(MyDesigner.GetZOrderSelectedItems());
 
-							if(string.IsNullOrEmpty(astextstring))
+							if(string.IsNullOrEmpty(xamlContent))
 								break;
 
-							System.Windows.Clipboard.SetDataObject(astextstring);
+							System.Windows.Clipboard.SetDataObject(xamlContent);
 						}
 					}
 					break;
 				case FunctionPanel.EnumFunctionItem.Paste:
 					using(new OverrideBusyCursor())
 					{
-						string astextstring = string.Empty;
-						if(MyDesigner.GetClipboardText(ref astextstring))
+						string clipboardText = string.Empty;
+						if(MyDesigner.GetClipboardText(ref clipboardText))
 						{
 							if(MyDesigner.InPlaceEdit)
-								MyDesigner.inPlaceTextBox.SelectedText = astextstring;
+								MyDesigner.inPlaceTextBox.SelectedText = clipboardText;
 							else
-								MyDesigner.CloneItems(MyDesigner.XamlContentToItems(astextstring), null);
+								MyDesigner.CloneItems(MyDesigner.XamlContentToItems(clipboardText), null);
 						}
 
 					}

@@ -47,7 +47,7 @@ namespace RenlaNor
         private void PreviewContainerCanvas_Loaded(object sender, RoutedEventArgs e)
         {
             Designer.SizeChanged += Designer_SizeChanged;
-            Designer.ZoomRateChanged += Designer_ViewerChanged;
+            Designer.ZoomRateChanged += Designer_ZoomRateChanged;
             ScrollView.ScrollChanged += ScrollView_ScrollChanged;
             // The handler is run once so the rulers match the initial scroll position before any
             // scroll event fires.
@@ -59,7 +59,7 @@ namespace RenlaNor
             UpdateChildrenPosition();
         }
 
-        private void Designer_ViewerChanged(object sender, EventArgs e)
+        private void Designer_ZoomRateChanged(object sender, EventArgs e)
         {
             UpdateChildrenPosition();
         }
@@ -123,10 +123,10 @@ namespace RenlaNor
 
             // The viewport handed to the designer is the view minus both margins, clamped to at
             // least 100 on each axis.
-            Size viewerport = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin*2), Math.Max(0, ScrollView.Height - VerticalMargin*2));
-            if (viewerport.Width < 100) viewerport.Width = 100;
-            if (viewerport.Height < 100) viewerport.Height = 100;
-            Designer.Viewport = viewerport;
+            Size viewport = new Size(Math.Max(0, ScrollView.Width - HorizontalMargin*2), Math.Max(0, ScrollView.Height - VerticalMargin*2));
+            if (viewport.Width < 100) viewport.Width = 100;
+            if (viewport.Height < 100) viewport.Height = 100;
+            Designer.Viewport = viewport;
             ScrollView.HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto;
             ScrollView.VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto;
             ScrollView_ScrollChanged(this, null);

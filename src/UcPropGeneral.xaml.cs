@@ -35,9 +35,9 @@ namespace RenlaNor
                 !MyLengthHelper.Equals(Item.Height, txtHeight.GetLength() * 96 / 25.4))
                 ret |= UcPPChangeType.Dimension;
 
-            DesignerCanvas can = VisualTreeHelper.GetParent(Item) as DesignerCanvas;
-            can.SetPos(Item, txtLeft.GetLength() * 96 / 25.4, txtTop.GetLength() * 96 / 25.4);
-            can.SetSize(Item, txtWidth.GetLength() * 96 / 25.4, txtHeight.GetLength() * 96 / 25.4);
+            DesignerCanvas canvas = VisualTreeHelper.GetParent(Item) as DesignerCanvas;
+            canvas.SetPos(Item, txtLeft.GetLength() * 96 / 25.4, txtTop.GetLength() * 96 / 25.4);
+            canvas.SetSize(Item, txtWidth.GetLength() * 96 / 25.4, txtHeight.GetLength() * 96 / 25.4);
 
             Item.RotateAngle = radioRotate90.IsChecked.Value ? 90 : radioRotate180.IsChecked.Value ? 180 : radioRotate270.IsChecked.Value ? 270 : 0;
             Item.IsLocked = chkLock.IsChecked.Value;
@@ -46,7 +46,7 @@ namespace RenlaNor
 
             // preferSize is left as passed in unless the size changed.
             if (ret.HasFlag(UcPPChangeType.Dimension))
-                preferSize = can.GetSize(Item);
+                preferSize = canvas.GetSize(Item);
 
             return ret;
         }

@@ -188,15 +188,15 @@ namespace RenlaNor.Objects
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool FontBold
         {
-            get { return TextDecorations.FontBold; }
-            set { TextDecorations.FontBold = value; }
+            get { return fontStyleHelper.FontBold; }
+            set { fontStyleHelper.FontBold = value; }
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool FontItalic
         {
-            get { return TextDecorations.FontItalic; }
-            set { TextDecorations.FontItalic = value; }
+            get { return fontStyleHelper.FontItalic; }
+            set { fontStyleHelper.FontItalic = value; }
         }
 
         public static readonly DependencyProperty UnderlineProperty = DependencyProperty.Register("Underline", typeof(bool), typeof(FullTextBlock), new UIPropertyMetadata(false, OnUnderlineChanged));
@@ -221,7 +221,7 @@ namespace RenlaNor.Objects
             set { SetValue(StrikethroughProperty, value); }
         }
 
-        protected FontStyleHelper TextDecorations;
+        protected FontStyleHelper fontStyleHelper;
 
         #endregion
 
@@ -243,7 +243,7 @@ namespace RenlaNor.Objects
 
         public FullTextBlock()
         {
-            TextDecorations = new FontStyleHelper(this);
+            fontStyleHelper = new FontStyleHelper(this);
             this.Loaded += new System.Windows.RoutedEventHandler(FullTextBlock_Loaded);
         }
         #endregion
@@ -447,14 +447,14 @@ namespace RenlaNor.Objects
                         // shrinks the fitted font. For example, height 20, width 100 and measured
                         // 125 give 16. If that would not lower the height, the measured size is
                         // used as it is.
-                        double newSize = ActualHeight * ActualWidth / size.Width;
-                        if (newSize + 0.001 >= ActualHeight)
+                        double newHeight = ActualHeight * ActualWidth / size.Width;
+                        if (newHeight + 0.001 >= ActualHeight)
                         {
                             changeInfo.NewWidth = size.Width; // 如果到这里了，那么就用这个宽度
                             changeInfo.NewHeight = lines.drawnRect.Height;
                             break;
                         }
-                        ActualHeight = newSize;
+                        ActualHeight = newHeight;
                     }
                 }
             }
@@ -482,13 +482,13 @@ namespace RenlaNor.Objects
         protected static void OnUnderlineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             FullTextBlock control = d as FullTextBlock;
-            control.TextDecorations.Underline = (bool)e.NewValue;
+            control.fontStyleHelper.Underline = (bool)e.NewValue;
             control.InvalidateVisual();
         }
         protected static void OnStrikethroughChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             FullTextBlock control = d as FullTextBlock;
-            control.TextDecorations.Strikethrough = (bool)e.NewValue;
+            control.fontStyleHelper.Strikethrough = (bool)e.NewValue;
             control.InvalidateVisual();
         }
         private void FullTextBlock_Loaded(object sender, RoutedEventArgs e)
@@ -510,16 +510,16 @@ namespace RenlaNor.Objects
             PropertyChanged(this, e);
         }
 
-        protected FormattedText GetFormattedText(string Text, double fontSize)
+        protected FormattedText GetFormattedText(string text, double fontSize)
         {
-            FormattedText ft = new FormattedText(Text,
+            FormattedText ft = new FormattedText(text,
                CultureInfo.CurrentCulture,
                System.Windows.FlowDirection.LeftToRight,
                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch),
                fontSize,
                Foreground);
-            if (TextDecorations.TextDecorations != null)
-                ft.SetTextDecorations(TextDecorations.TextDecorations);
+            if (fontStyleHelper.TextDecorations != null)
+                ft.SetTextDecorations(fontStyleHelper.TextDecorations);
             return ft;
         }
         #endregion
@@ -668,12 +668,12 @@ namespace RenlaNor.Objects
             return GetDrawnTexts(Text, lineMode, fontSize);
         }
 
-        protected virtual DrawnLines GetDrawnTexts(string Text, TextLineMode lineMode, double fontSize)
+        protected virtual DrawnLines GetDrawnTexts(string text, TextLineMode lineMode, double fontSize)
         {
             DrawnLines lines = new DrawnLines(lineMode);
             // Unify CRLF into LF so the split on '\n' below never leaves a stray '\r' that would
             // be measured and drawn as a character.
-            Text = Text.Replace("\r\n", "\n");   // 把换行符换成统一的
+            text = text.Replace("\r\n", "\n");   // 把换行符换成统一的
 
             int index = 0;
             int endIndex;
@@ -683,10 +683,10 @@ namespace RenlaNor.Objects
                     // Spacing is divided by the zoom because the render transform multiplies it
                     // back. For example, a spacing of 4 at zoom 2 is stored as 2.
                     double projectLineCharSpace = CharSpace / WidthZoom;
-                    for (; index < Text.Length; index = endIndex + 1)
+                    for (; index < text.Length; index = endIndex + 1)
                     {
-                        endIndex = Text.IndexOf('\n', index);
-                        string str = endIndex < 0 ? Text.Substring(index) : Text.Substring(index, endIndex - index);
+                        endIndex = text.IndexOf('\n', index);
+                        string str = endIndex < 0 ? text.Substring(index) : text.Substring(index, endIndex - index);
 
                         #region 处理一行的
                         double projectCharSpace = 0;
@@ -720,10 +720,10 @@ namespace RenlaNor.Objects
                     double baseCharSpace = CharSpace / WidthZoom;
                     // The wrap width is in unzoomed units, to match the segment widths.
                     double maxWidth = ActualWidth / WidthZoom;
-                    for (; index < Text.Length; index = endIndex + 1)
+                    for (; index < text.Length; index = endIndex + 1)
                     {
-                        endIndex = Text.IndexOf('\n', index);
-                        string str = endIndex < 0 ? Text.Substring(index) : Text.Substring(index, endIndex - index);
+                        endIndex = text.IndexOf('\n', index);
+                        string str = endIndex < 0 ? text.Substring(index) : text.Substring(index, endIndex - index);
 
                         #region 处理一行的
                         double charSpace = 0;
@@ -768,10 +768,10 @@ namespace RenlaNor.Objects
                     // In Couplet mode characters stack vertically. CharSpace is the vertical gap
                     // and is not divided by the zoom.
                     double lineSpace = CharSpace;
-                    for (; index < Text.Length; index = endIndex + 1)
+                    for (; index < text.Length; index = endIndex + 1)
                     {
-                        endIndex = Text.IndexOf('\n', index);
-                        string str = endIndex < 0 ? Text.Substring(index) : Text.Substring(index, endIndex - index);
+                        endIndex = text.IndexOf('\n', index);
+                        string str = endIndex < 0 ? text.Substring(index) : text.Substring(index, endIndex - index);
 
                         #region 处理一行的
                         double charSpace = 0;
@@ -800,10 +800,10 @@ namespace RenlaNor.Objects
                     break;
             }
 
-            // The split loops stop once index reaches Text.Length, so a trailing '\n' never yields
+            // The split loops stop once index reaches text.Length, so a trailing '\n' never yields
             // its final empty line. This adds that line, one space high, so "ab\n" lays out as two
             // lines.
-            if (Text.EndsWith("\n"))
+            if (text.EndsWith("\n"))
             {
                 FormattedText space = GetFormattedText(" ", fontSize);
                 lines.Add(new DrawnLine(space));
@@ -959,15 +959,15 @@ namespace RenlaNor.Objects
                     // The last column's width is widened to its widest glyph, including any
                     // negative trailing overhang, so its ink is not clipped. The total width grows
                     // by the same amount.
-                    DrawnLine maxLine = this[this.Count - 1];
-                    if (maxLine.Count < 1)
+                    DrawnLine lastLine = this[this.Count - 1];
+                    if (lastLine.Count < 1)
                         return;
 
-                    double maxWidth = maxLine[0].drawnRect.Width;
-                    if (maxLine[0].text.OverhangTrailing < 0)
-                        maxWidth -= maxLine[0].text.OverhangTrailing;
+                    double maxWidth = lastLine[0].drawnRect.Width;
+                    if (lastLine[0].text.OverhangTrailing < 0)
+                        maxWidth -= lastLine[0].text.OverhangTrailing;
 
-                    foreach (DrawnSegment seg in maxLine.segments)
+                    foreach (DrawnSegment seg in lastLine.segments)
                     {
                         double w = seg.drawnRect.Width;
                         if (seg.text.OverhangTrailing < 0)
@@ -976,8 +976,8 @@ namespace RenlaNor.Objects
                             maxWidth = w;
                     }
 
-                    drawnRect.Width += maxWidth - maxLine.drawnRect.Width;
-                    maxLine.drawnRect.Width = maxWidth;
+                    drawnRect.Width += maxWidth - lastLine.drawnRect.Width;
+                    lastLine.drawnRect.Width = maxWidth;
                 }
                 else
                 {
