@@ -289,9 +289,9 @@ namespace RenlaNor
                 {
                     chkMultiLine.Visibility = Visibility.Visible;
                     // Snapshot the user's own choice before setting IsChecked: the
-                    // Checked/Unchecked handler overwrites isMultiLineChecked, and line 266
-                    // restores it so a forced check for text with line breaks is not remembered as
-                    // the user's choice.
+                    // Checked/Unchecked handler overwrites isMultiLineChecked, and the last line
+                    // here restores it so a forced check for text with line breaks is not
+                    // remembered as the user's choice.
                     var oldMultiLineChecked = isMultiLineChecked;
                     if (txtShownData.Text.IndexOfAny(new char[] { '\r', '\n' }) >= 0)
                         chkMultiLine.IsChecked = true;
