@@ -32,6 +32,13 @@ namespace RenlaNor.Tests
         /// <summary>Gives the reply frame (as sent on the line) for a command; null sends nothing.</summary>
         public Func<PT3100P.CmdStruct, byte[]> Reply { get; set; }
 
+        static FakePrinter()
+        {
+            // The port raises DataReceived on pool threads. With no more pool threads than cores,
+            // a reply can wait longer for one than the 500 ms that a query waits for it.
+            ThreadPool.SetMinThreads(16, 16);
+        }
+
         public FakePrinter()
         {
             int fd = posix_openpt(0x2 | 0x100); // O_RDWR | O_NOCTTY
@@ -85,9 +92,9 @@ namespace RenlaNor.Tests
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
-                // The other end closed.
+                // The other end closed, or the test disposed this one while a reply was due.
             }
         }
 
